@@ -1,0 +1,46 @@
+using System;
+using System.Security.Cryptography;
+using System.Drawing.Imaging;
+
+using OBLEVO.Data.Business.Models;
+using OBLEVO.Data.Business.Specs.CodigoDeBarras;
+using OBLEVO.Entities.Models;
+using OBLEVO.Repository.UnitOfWork;
+
+
+namespace OBLEVO.Data.Business.Specs
+{
+	/// <summary>
+	/// Suggests a description for the client's next box; nothing is stored here, the caller reads
+	/// Retorno after Executar.
+	/// </summary>
+	public class ObtemNovaCaixa: ISpec
+	{
+		public OBLEVO.Data.Business.Models.CaixaPossivel Retorno { get;set; }
+		private Cliente Cliente { get; set; }
+		private DocumentoBusiness repositorio { get; set; }
+        private string LoginUsuario { get; set; }
+        
+		public ObtemNovaCaixa(Cliente c, DocumentoBusiness r, string loginUsuario)
+		{
+            this.Cliente = c;
+            this.repositorio = r;
+            this.LoginUsuario = loginUsuario;
+		}
+
+		public void Executar()
+		{
+            CaixaPossivel caixaPossivel = new CaixaPossivel();
+
+            Caixa caixa = repositorio.ObtemMaiorCaixaDoCliente(this.Cliente);
+
+            // The next number is the client's highest box number plus one, so "41" gives "Caixa
+            // 42"; a NumeroCaixa that is not an integer makes Convert.ToInt32 throw, and an empty
+            // one converts to 0 and yields "Caixa 1".
+            caixaPossivel.Descricao = "Caixa " + ( Convert.ToInt32(caixa.NumeroCaixa) + 1 );
+
+			this.Retorno = caixaPossivel;
+		}		
+	}
+
+}

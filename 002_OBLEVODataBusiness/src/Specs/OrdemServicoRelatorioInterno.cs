@@ -1,0 +1,97 @@
+using System;
+using System.Security.Cryptography;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Web;
+
+using OBLEVO.Data.Business.Specs.CodigoDeBarras;
+using OBLEVO.Entities.Models;
+using OBLEVO.Repository.UnitOfWork;
+
+namespace OBLEVO.Data.Business.Specs
+{
+    /// <summary>
+    /// Builds the internal service-order report as HTML in retorno; unlike the label specs it
+    /// writes nothing to the response.
+    /// </summary>
+    public class OrdemServicoRelatorioInterno : ISpec
+	{
+		private OrdemServico OS { get; set; }
+		private string HtmlTemplate { get; set; }
+		private string HtmlTemplateLinha { get; set; }
+        private HttpResponseBase Response { get; set; }
+        public string retorno { get; set; }
+		
+		public OrdemServicoRelatorioInterno(OBLEVO.Entities.Models.OrdemServico os, string htmlTemplate, string htmlTemplateLinha, 
+            System.Web.HttpResponseBase response)
+		{
+            OS = os;
+            HtmlTemplate = htmlTemplate;
+            HtmlTemplateLinha = htmlTemplateLinha;
+            Response = response;
+		}
+		
+		public void Executar()
+		{
+            string base64StringOS = CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).Base64String(Color.Black, Color.White, OS.IdOrdemServico.ToString());
+            string replaceBodyOS = string.Format("<img src=\"data:image/png;base64,{0}\" >", base64StringOS);
+            HtmlTemplate = HtmlTemplate.Replace("[%CODIGO_BARRAS_OS%]", replaceBodyOS);
+
+            // Numero OS
+            HtmlTemplate = HtmlTemplate.Replace("[%NUMERO_OS%]", OS.IdOrdemServico.ToString());
+            // Any order type other than Pedido is shown as Devolução.
+            HtmlTemplate = HtmlTemplate.Replace("[%TIPO_OS%]", OS.TipoOrdemServico == OBLEVO.Entities.Models.OrdemServico.TiposOrdemServicos.Pedido ? "Pedido" : "Devolução");
+
+            string linhas = "";
+            // Linhas OS Cliente
+            DocumentoBusiness db = new DocumentoBusiness();
+            foreach (ItemOrdemServico ios in OS.ItemOrdemServico) {
+
+                string l = HtmlTemplateLinha;
+
+                // codigo de barras
+                if (! string.IsNullOrEmpty(ios.Documento.CodeDeBarrasDocumento)) {
+                    string base64String = CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).Base64String(Color.Black, Color.White, ios.Documento.CodeDeBarrasDocumento);
+                    string replaceBody = string.Format("<img src=\"data:image/png;base64,{0}\" >", base64String);
+                    l = l.Replace("[%IMAGEM_BARCODE%]", replaceBody);
+                    l = l.Replace("[%BARCODE%]", HttpUtility.HtmlEncode(ios.Documento.CodeDeBarrasDocumento));
+                }
+                else {
+                    l = l.Replace("[%IMAGEM_BARCODE%]", "");
+                    l = l.Replace("[%BARCODE%]", "");
+                }
+
+                l = l.Replace("[%SEQUENCIAL_DOCUMENTO%]", ios.Documento.SequencialNoLote.ToString());
+                l = l.Replace("[%DESCRITORES_DOCUMENTO%]", HttpUtility.HtmlEncode(db.ObterDescricaoCompletaDocumento(ios.IdDocumento).ToString()));
+
+                // Box and batch text are HTML-encoded; only the line break between them is kept as
+                // markup.
+                l = l.Replace("[%LOCAL_DOCUMENTO%]", "Caixa: " + HttpUtility.HtmlEncode(ios.Documento.Lote.Caixa.NumeroCaixa) + "<br>Lote: " + HttpUtility.HtmlEncode(ios.Documento.Lote.NomeLote));
+                l = l.Replace("[%OBSERVACAO_OS%]", HttpUtility.HtmlEncode(ios.ObservacaoEntrega));
+
+                // Replace only acts on the first call, when the tags still exist, so the report's
+                // client and sector come from the first item's document; with no items the tags
+                // stay in the page.
+                this.AtualizaDadosCliente(ios.Documento.Cliente, ios.Documento.Setor);
+
+                linhas = linhas + l;
+            }
+
+            // Item lines go in after the loop so tags inside them are not touched by the
+            // page-level replacements above.
+            HtmlTemplate = HtmlTemplate.Replace("[%LINHA_OS_CLIENTE%]", linhas);
+
+            this.retorno = HtmlTemplate;
+		}
+
+        private void AtualizaDadosCliente(Cliente cliente, Setor setor)
+        {
+            // A missing client, sector or address is shown as "-" instead of leaving the tag in
+            // place.
+            HtmlTemplate = HtmlTemplate.Replace("[%NOME_CLIENTE%]", (cliente != null ? HttpUtility.HtmlEncode(cliente.NomeCliente) : "-")); 
+            HtmlTemplate = HtmlTemplate.Replace("[%NOME_SETOR%]", (setor != null ? HttpUtility.HtmlEncode(setor.NomeSetor) : "-"));
+            
+            HtmlTemplate = HtmlTemplate.Replace("[%ENDERECO_CLIENTE%]", (cliente != null && cliente.Endereco != null ? HttpUtility.HtmlEncode(cliente.Endereco.LogradouroEndereco + ", " + cliente.Endereco.NumeroEndereco) : "-"));
+        }
+	}
+}

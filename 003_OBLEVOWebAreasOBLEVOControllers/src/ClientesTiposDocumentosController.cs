@@ -1,0 +1,202 @@
+using OBLEVO.Data.Business;
+using OBLEVO.Entities.Models;
+using System;
+using System.Collections.Generic;
+using System.Data.Entity.Infrastructure;
+using System.Linq;
+using System.Net;
+using System.Web;
+using System.Web.Mvc;
+
+namespace OBLEVO.Web.Areas.OBLEVO.Controllers
+{
+    [Authorize(Roles = "Administrador, Funcionário, Digitador, Cliente")]
+    public class ClientesTiposDocumentosController : BaseController
+    {
+        private ClienteTipoDocumentoBusiness clienteBusiness = new ClienteTipoDocumentoBusiness();
+        private HistoricoBusiness historicoBusiness = new HistoricoBusiness();
+
+        #region "Métodos do Controller"
+
+        public ActionResult Index(FormCollection form)
+        {
+            List<ClienteTipoDocumento> lstClientesTemporalidades = null;
+
+            if (form.HasKeys() && !String.IsNullOrEmpty(form["IdCliente"]))
+            {
+                TempData["IdCliente"] = form["IdCliente"];
+                TempData.Keep("IdCliente");
+
+                lstClientesTemporalidades = clienteBusiness.ObtemTodosComIncludeDoCliente(Convert.ToInt32(form["IdCliente"]));
+            }
+            else if (TempData["IdCliente"] != null)
+            {
+                lstClientesTemporalidades = clienteBusiness.ObtemTodosComIncludeDoCliente(Convert.ToInt32(TempData["IdCliente"]));
+            }
+            else
+            {
+                TempData["IdCliente"] = null;
+                TempData.Keep("IdCliente");
+
+                lstClientesTemporalidades = new List<ClienteTipoDocumento>();
+            }
+
+            if (TempData["IdCliente"] != null)
+            {
+                ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", TempData["IdCliente"]);
+            }
+            else
+            {
+                ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
+            }
+
+            return View(lstClientesTemporalidades);
+        }
+
+        // GET: OBLEVO/ClientesTiposDocumentos/Details/5
+        public ActionResult Details(int? id)
+        {
+            if (id == null)
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
+            }
+
+            ClienteTipoDocumento clienteTemporalidade = clienteBusiness.ObterUmComIncludes((int)id);
+
+            if (clienteTemporalidade == null)
+            {
+                return HttpNotFound();
+            }
+
+            return View(clienteTemporalidade);
+        }
+
+        // GET: OBLEVO/ClientesTiposDocumentos/Create
+        public ActionResult Create()
+        {
+            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes().Where(p => p.IdCliente == 0), "IdCliente", "NomeCliente");
+            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores().Where(p => p.IdSetor == 0), "IdSetor", "NomeSetor");
+            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento");
+            return View();
+        }
+
+        // POST: OBLEVO/ClientesTiposDocumentos/Create
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public ActionResult Create(FormCollection form, [Bind(Include = "IdClienteTipoDocumento,TotalPrazo,IdTipoDocumento,PrazoCorrente,PrazoIntermediario,IdSetor,CodigoDeClassificacao,Observacao,DestinacaoFinal")] ClienteTipoDocumento clienteTipoDocumento)
+        {
+            if (ModelState.IsValid)
+            {
+                clienteBusiness.Salvar(clienteTipoDocumento);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.TipologiasDocumentais, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item criado: " + clienteTipoDocumento.Observacao);
+
+                return RedirectToAction("Edit", new { id = clienteTipoDocumento.IdClienteTipoDocumento });
+            }
+
+            var idDoCliente = 0;
+            if (!String.IsNullOrEmpty(form["IdCliente"]))
+            {
+                idDoCliente = Convert.ToInt32(form["IdCliente"]);
+            }
+
+            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
+            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
+            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", idDoCliente);
+            return View(clienteTipoDocumento);
+        }
+
+        // GET: OBLEVO/ClientesTiposDocumentos/Edit/5
+        public ActionResult Edit(int? id)
+        {
+            if (id == null)
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
+            }
+
+            ClienteTipoDocumento clienteTipoDocumento = clienteBusiness.ObterUmComIncludes((int)id);
+
+            if (clienteTipoDocumento == null)
+            {
+                return HttpNotFound();
+            }
+
+            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
+            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
+            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", clienteTipoDocumento.Setor.IdCliente);
+
+            return View(clienteTipoDocumento);
+        }
+
+        // POST: OBLEVO/ClientesTiposDocumentos/Edit/5
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public ActionResult Edit([Bind(Include = "IdClienteTipoDocumento,IdTipoDocumento,PrazoCorrente,PrazoIntermediario,IdSetor,CodigoDeClassificacao,Observacao,DestinacaoFinal")] ClienteTipoDocumento clienteTipoDocumento)
+        {
+            if (ModelState.IsValid)
+            {
+                clienteBusiness.Salvar(clienteTipoDocumento);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.TipologiasDocumentais, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item editado: " + clienteTipoDocumento.Observacao);
+
+                return RedirectToAction("Index");
+            }
+
+            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
+            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
+            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
+
+            return View(clienteTipoDocumento);
+        }
+
+        // GET: OBLEVO/ClientesTiposDocumentos/Delete/5
+        public ActionResult Delete(int? id)
+        {
+            if (id == null)
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
+            }
+
+            ClienteTipoDocumento clienteTemporalidade = clienteBusiness.ObterUmComIncludes((int)id);
+
+            if (clienteTemporalidade == null)
+            {
+                return HttpNotFound();
+            }
+
+            return View(clienteTemporalidade);
+        }
+
+        // POST: OBLEVO/ClientesTiposDocumentos/Delete/5
+        [HttpPost, ActionName("Delete")]
+        [ValidateAntiForgeryToken]
+        public ActionResult DeleteConfirmed(int id)
+        {
+            ClienteTipoDocumento clienteTipoDocumento = clienteBusiness.ObterUmComDescritores(id);
+            historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.TipologiasDocumentais, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item excluído: " + clienteTipoDocumento.Observacao);
+            clienteBusiness.Excluir(clienteTipoDocumento);
+            
+            return RedirectToAction("Index");
+        }
+
+        /// <summary>
+        /// Metodo para carregar os Setores do Cliente
+        /// </summary>
+        [Authorize(Roles = "Administrador, Funcionário, Digitador, Cliente")]
+        [HttpPost]
+        public ActionResult CarregaListaDeSetoresDoCliente(int idCliente)
+        {
+            List<Setor> lstSetores = clienteBusiness.CarregaSetores(idCliente);
+            ViewData["IdCliente"] = idCliente;
+            ViewData["IdSetor"] = 0;
+            ViewData["IdTemporalidade"] = 0;
+            ViewData["ModoDestino"] = 0;
+
+            return Json(lstSetores);
+        }
+
+        #endregion
+    }
+}
