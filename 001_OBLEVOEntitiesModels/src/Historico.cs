@@ -45,12 +45,8 @@ namespace OBLEVO.Entities.Models
             Documento = 8,
             [Display(Name = "Documento Digital")]
             DocumentoDigital = 9,
-            /// <summary>
-            /// The member name is spelled as shown; renaming it breaks code that references it,
-            /// though the stored value 10 is unaffected.
-            /// </summary>
             [Display(Name = "Estrutura Física")]
-            EstrutuaFisica = 10,
+            EstruturaFisica = 10,
             [Display(Name = "Etiqueta")]
             Etiqueta = 11,
             [Display(Name = "Fatura")]

@@ -66,7 +66,7 @@ namespace OBLEVO.Entities.Models
         public StatusOrdemServicos StatusOrdemServico { get; set; }
 
         /// <summary>
-        /// Members keep their declared order from 0 to 10. The report view and the stored values
+        /// Members keep their declared order from 0. The report view and the stored values
         /// depend on it, so insert new members only at the end.
         /// </summary>
         public enum StatusOrdemServicos
@@ -92,7 +92,21 @@ namespace OBLEVO.Entities.Models
             [Display(Name = "Entregue Para a Mantenedora")]
             EntregueParaMantenedora,
             [Display(Name = "Processada Devolução na Mantenedora")]
-            ProcessadaDevolucao
+            ProcessadaDevolucao,
+            [Display(Name = "Em Edição")]
+            EmEdicao,
+            [Display(Name = "Aguardando Confirmação do Cliente")]
+            AguardandoConfirmacaoCliente,
+            [Display(Name = "Em Análise")]
+            EmAnalise,
+            [Display(Name = "Separando")]
+            Separando,
+            [Display(Name = "Em Edição Devolução")]
+            EmEdicaoDevolucao,
+            [Display(Name = "Aguardando Devolução na Mantenedora")]
+            AguardandoDevolucaoNaMantenedora,
+            [Display(Name = "Devolvido Para a Mantenedora")]
+            DevolvidoParaMantenedora
         }
 
         /// <summary>

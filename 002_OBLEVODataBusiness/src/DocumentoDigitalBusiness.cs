@@ -78,5 +78,29 @@ namespace OBLEVO.Data.Business
             return doc;
            
         }
+
+        public IEnumerable<DocumentoDigital> ObtemListaDeUmDocumentoObj(int idDocumento)
+        {
+            return repositorio.Query(p => p.IdDocumento == idDocumento).ToList();
+        }
+
+        /// <summary>
+        /// The attachments of a document for the screen's Json: new objects with the own fields
+        /// only, so no navigation is serialized.
+        /// </summary>
+        public List<DocumentoDigital> ObtemListaDeUmDocumento(int idDocumento)
+        {
+            return repositorio.Query(p => p.IdDocumento == idDocumento)
+                .OrderBy(p => p.IdDocumentoDigital)
+                .Select(p => new DocumentoDigital
+                {
+                    IdDocumentoDigital = p.IdDocumentoDigital,
+                    IdDocumento = p.IdDocumento,
+                    Arquivo = p.Arquivo,
+                    Descricao = p.Descricao,
+                    DataCriacao = p.DataCriacao
+                })
+                .ToList();
+        }
     }
 }

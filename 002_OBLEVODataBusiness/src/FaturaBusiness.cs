@@ -1,7 +1,7 @@
 using OBLEVO.Data.DataContext;
 using OBLEVO.Data.Repository;
 using OBLEVO.Entities.Models;
-using OBLEVO.Entities.Models.Servico;
+using static OBLEVO.Entities.Models.Servico;
 using OBLEVO.Repository.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -566,7 +566,7 @@ namespace OBLEVO.Data.Business
                     // item count as quantity, and stamps the delivery date and time.
                     case OrdemServico.StatusOrdemServicos.Separando:
                         ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.Entregue;
-                        this.GerarLancamentosItensComposicaoContrato(ordemServico, Servico.FormaDeCalculoServico.Pedido);
+                        this.GerarLancamentosItensComposicaoContrato(ordemServico, Servico.FormaDeCalculoServico.Desarquivamentos);
 
                         ordemServico.DataEntregaOrdemServico = data;
                         ordemServico.HoraEntregaOrdemServico = hora;
@@ -586,13 +586,13 @@ namespace OBLEVO.Data.Business
                     // billing entry, and the block below then marks every document of the order as
                     // available.
                     case OrdemServico.StatusOrdemServicos.DevolvidoParaMantenedora:
-                        ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.Processada;
-                        this.GerarLancamentosItensComposicaoContrato(ordemServico, Servico.FormaDeCalculoServico.Devolucao);
+                        ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.ProcessadaDevolucao;
+                        this.GerarLancamentosItensComposicaoContrato(ordemServico, Servico.FormaDeCalculoServico.Rearquivamentos);
                         break;
                 }
 
                 // 12/01/2018 - Correção para deixar o documento disponível na devolução
-                if (ordemServico.StatusOrdemServico == OrdemServico.StatusOrdemServicos.Processada)
+                if (ordemServico.StatusOrdemServico == OrdemServico.StatusOrdemServicos.ProcessadaDevolucao)
                 {
                     foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
                     {
@@ -676,7 +676,7 @@ namespace OBLEVO.Data.Business
 
         public OrdemServico ObtemOSRelacionadaADocumento(int idDocumento)
         {
-            var os = repositorio.Query(p => p.StatusOrdemServico != OrdemServico.StatusOrdemServicos.Processada
+            var os = repositorio.Query(p => p.StatusOrdemServico != OrdemServico.StatusOrdemServicos.ProcessadaDevolucao
                                          && p.ItemOrdemServico.Any(i => i.IdDocumento == idDocumento),
                                           "ItemOrdemServico",
                                           "ItemOrdemServico.Documento",
@@ -762,8 +762,8 @@ namespace OBLEVO.Data.Business
             if (OrdemServico.ListaItens.Count == contadorDocumentoDevolvido)
             {
                 var os = this.ObterUm(OrdemServico.IdOrdemServico);
-                os.StatusOrdemServico = OBLEVO.Entities.Models.OrdemServico.StatusOrdemServicos.Processada;
-                this.GerarLancamentosItensComposicaoContrato(os, Servico.FormaDeCalculoServico.Devolucao);
+                os.StatusOrdemServico = OBLEVO.Entities.Models.OrdemServico.StatusOrdemServicos.ProcessadaDevolucao;
+                this.GerarLancamentosItensComposicaoContrato(os, Servico.FormaDeCalculoServico.Rearquivamentos);
                 this.Salvar(os);
             }
         }
@@ -827,7 +827,7 @@ namespace OBLEVO.Data.Business
                     proximoStatus = OrdemServico.StatusOrdemServicos.DevolvidoParaMantenedora;
                     break;
                 case OrdemServico.StatusOrdemServicos.DevolvidoParaMantenedora:
-                    proximoStatus = OrdemServico.StatusOrdemServicos.Processada;
+                    proximoStatus = OrdemServico.StatusOrdemServicos.ProcessadaDevolucao;
                     break;
             }
 

@@ -86,6 +86,24 @@ namespace OBLEVO.Data.Business
             return ExportDataSetToExcel(lista, "attachment;filename=" + "Inventario" + "_" + DateTime.Now.ToString("ddMMyyyy_HHmm") + ".xlsx;", response);
         }
 
+        /// <summary>
+        /// The view has one row per lot but is keyed on IdCaixa, so it is read untracked; a
+        /// tracked query would repeat the box's first row for each of its lots.
+        /// </summary>
+        public List<ResumoCliente> ObterRelatorioResumoCliente(int idCliente)
+        {
+            return db.ResumoCliente.AsNoTracking().Where(r => r.IdCliente == idCliente).OrderBy(r => r.NumeroCaixaCliente).ThenBy(r => r.NumeroLote).ToList();
+        }
+
+        /// <summary>
+        /// The inventory view has no document-type column, so idClienteTipoDocumento does not
+        /// filter and the export is that of the other three filters.
+        /// </summary>
+        public string ObterDadosRelatorioInventarioExcel(int idMantenedora, int idCliente, int idSetor, int idClienteTipoDocumento, HttpResponseBase response)
+        {
+            return ObterDadosRelatorioInventarioExcel(idMantenedora, idCliente, idSetor, response);
+        }
+
         public DataTable ConvertToDataTable<T>(IList<T> data)
         {
             PropertyDescriptorCollection properties =

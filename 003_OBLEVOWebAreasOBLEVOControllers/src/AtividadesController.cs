@@ -1,7 +1,7 @@
 using Microsoft.AspNet.Identity;
 using OBLEVO.Data.Business;
 using OBLEVO.Entities.Models;
-using OBLEVO.Entities.Models.Historico;
+using static OBLEVO.Entities.Models.Historico;
 using System.Collections.Generic;
 using System.Net;
 using System.Web.Mvc;
@@ -71,7 +71,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 business.Salvar(atividade);
 
                 //Salva no histórico
-                historicoBusiness.Salvar(TiposDeFuncionalidades.ATIVIDADE, atividade.IdAtividade, "","","Item criado: " + atividade.TituloAtividade);
+                historicoBusiness.Salvar(TiposDeFuncionalidades.Atividade, atividade.IdAtividade, "","","Item criado: " + atividade.TituloAtividade);
 
                 return RedirectToAction("Index");
             }
@@ -113,7 +113,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 business.Salvar(atividade);
 
                 //Salva no histórico
-                historicoBusiness.Salvar(TiposDeFuncionalidades.ATIVIDADE, atividade.IdAtividade, "", "", "Item editado: " + atividade.TituloAtividade);
+                historicoBusiness.Salvar(TiposDeFuncionalidades.Atividade, atividade.IdAtividade, "", "", "Item editado: " + atividade.TituloAtividade);
 
                 return RedirectToAction("Index");
             }
@@ -149,7 +149,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             Atividade atividade = business.ObterUmComIncludes(id);
 
             //Salva no histórico
-            this.historicoBusiness.Salvar(TiposDeFuncionalidades.ATIVIDADE, atividade.IdAtividade, "", "", "Item Excluido: " + atividade.TituloAtividade);
+            this.historicoBusiness.Salvar(TiposDeFuncionalidades.Atividade, atividade.IdAtividade, "", "", "Item Excluido: " + atividade.TituloAtividade);
 
             business.Excluir(atividade);
 

@@ -63,7 +63,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 // The history entry is saved only after the field itself is saved, so a failed
                 // save leaves no audit record of the creation.
                 campoDocumentoBusiness.Salvar(campoDocumento);
-                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CamposDocumentos, campoDocumento.IdCampoDocumento, string.Empty, string.Empty, "Item criado: " + campoDocumento.ValorCampo);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CampoDocumento, campoDocumento.IdCampoDocumento, string.Empty, string.Empty, "Item criado: " + campoDocumento.ValorCampo);
                 string url = Url.Action("Index", "CamposDocumentos", new { campoDocumento.IdDocumento });
                 // A successful post answers with JSON holding the list URL rather than a redirect.
                 // An invalid post answers with the form HTML, so the calling script must handle
@@ -101,7 +101,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             if (ModelState.IsValid)
             {
                 campoDocumentoBusiness.Salvar(campoDocumento);
-                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CamposDocumentos, campoDocumento.IdCampoDocumento, string.Empty, string.Empty, "Item editado: " + campoDocumento.ValorCampo);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CampoDocumento, campoDocumento.IdCampoDocumento, string.Empty, string.Empty, "Item editado: " + campoDocumento.ValorCampo);
                 string url = Url.Action("Index", "CamposDocumentos", new { campoDocumento.IdDocumento });
                 return Json(new { success = true, url });
             }
@@ -135,7 +135,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             CampoDocumento campoDocumento = campoDocumentoBusiness.ObterUmComIncludes(id);
             // The history entry is written before Excluir so the field's id and value can still be
             // read from the loaded entity for the audit text.
-            historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CamposDocumentos, campoDocumento.IdCampoDocumento, string.Empty, string.Empty,"Item ecluído: " + campoDocumento.ValorCampo);            
+            historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CampoDocumento, campoDocumento.IdCampoDocumento, string.Empty, string.Empty,"Item ecluído: " + campoDocumento.ValorCampo);            
             campoDocumentoBusiness.Excluir(campoDocumento);
             // The route value is named id to match the parameter of Index, bringing the user back
             // to the same document's field list.

@@ -1,7 +1,7 @@
 using Microsoft.AspNet.Identity;
 using OBLEVO.Data.Business;
 using OBLEVO.Entities.Models;
-using OBLEVO.Entities.Models.Historico;
+using static OBLEVO.Entities.Models.Historico;
 using OBLEVO.Entities.Models.Views;
 using System;
 using System.Collections.Generic;
@@ -87,7 +87,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 }
 
                 clienteBusiness.Salvar(cliente);
-                historicoBusiness.Salvar(TiposDeFuncionalidades.CLIENTE, cliente.IdCliente, "", "", "Item criado: " + cliente.NomeCliente);
+                historicoBusiness.Salvar(TiposDeFuncionalidades.Cliente, cliente.IdCliente, "", "", "Item criado: " + cliente.NomeCliente);
 
                 return RedirectToAction("Index");
             }
@@ -130,7 +130,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 }
 
                 clienteBusiness.Salvar(cliente);
-                historicoBusiness.Salvar(TiposDeFuncionalidades.CLIENTE, cliente.IdCliente, "", "", "Item editado: " + cliente.NomeCliente);
+                historicoBusiness.Salvar(TiposDeFuncionalidades.Cliente, cliente.IdCliente, "", "", "Item editado: " + cliente.NomeCliente);
 
                 return RedirectToAction("Index");
             }
@@ -163,7 +163,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             Cliente cliente = clienteBusiness.ObterUmComIncludes(id);
 
             //Salva a exclusão no histórico
-            this.historicoBusiness.Salvar(TiposDeFuncionalidades.CLIENTE, cliente.IdCliente,"","","Item excluído: " + cliente.NomeCliente);
+            this.historicoBusiness.Salvar(TiposDeFuncionalidades.Cliente, cliente.IdCliente,"","","Item excluído: " + cliente.NomeCliente);
 
             this.clienteBusiness.Excluir(cliente);
             return RedirectToAction("Index");

@@ -89,7 +89,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             if (ModelState.IsValid)
             {
                 clienteBusiness.Salvar(clienteTipoDocumento);
-                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.TipologiasDocumentais, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item criado: " + clienteTipoDocumento.Observacao);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item criado: " + clienteTipoDocumento.Observacao);
 
                 return RedirectToAction("Edit", new { id = clienteTipoDocumento.IdClienteTipoDocumento });
             }
@@ -138,7 +138,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             if (ModelState.IsValid)
             {
                 clienteBusiness.Salvar(clienteTipoDocumento);
-                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.TipologiasDocumentais, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item editado: " + clienteTipoDocumento.Observacao);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item editado: " + clienteTipoDocumento.Observacao);
 
                 return RedirectToAction("Index");
             }
@@ -175,7 +175,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             ClienteTipoDocumento clienteTipoDocumento = clienteBusiness.ObterUmComDescritores(id);
-            historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.TipologiasDocumentais, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item excluído: " + clienteTipoDocumento.Observacao);
+            historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item excluído: " + clienteTipoDocumento.Observacao);
             clienteBusiness.Excluir(clienteTipoDocumento);
             
             return RedirectToAction("Index");

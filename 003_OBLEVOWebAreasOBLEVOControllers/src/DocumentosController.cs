@@ -416,7 +416,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             var documento = documentoBusiness.ObterUmComIncludes(id);
             var ordemServicoBusiness = new OrdemServicoBusiness();
-            ordemServicoBusiness.CriaNovaOS(documento, User.Identity.GetUserId(), OrdemServico.TiposOrdemServicos.Devolução);
+            ordemServicoBusiness.CriaNovaOS(documento, User.Identity.GetUserId(), OrdemServico.TiposOrdemServicos.Devolucao);
 
             if ((form.HasKeys() && !string.IsNullOrEmpty(form["IdCliente"])) || !string.IsNullOrEmpty(form["IdSetor"]) || !string.IsNullOrEmpty(form["IdDescritor"]) || !string.IsNullOrEmpty(form["txtDescricao"]))
             {

@@ -1,10 +1,10 @@
 namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
     using System;
     using System.Web.Mvc;
-    using OBLEVO.Web.Areas.OBLEVO.Models;
+    using global::OBLEVO.Web.Areas.OBLEVO.Models;
     using System.IO;
-    using OBLEVO.Data.Business.Specs;
-    using OBLEVO.Data.Business;
+    using global::OBLEVO.Data.Business.Specs;
+    using global::OBLEVO.Data.Business;
 
     /// <summary>
     /// Every action here needs an authenticated user, with any role; the warehouse-link controller
@@ -78,7 +78,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             PrepararViewBagCliente(documentoBusiness, model.idCliente);
 
             //registrar no histórico
-            this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiquetas, 0, string.Empty, string.Empty, "Etiquetas geradas ");
+            this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiqueta, 0, string.Empty, string.Empty, "Etiquetas geradas ");
 
             return View();
 
@@ -122,7 +122,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             gerador.Executar();
 
             //registrar no histórico
-            this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiquetas, 0, string.Empty, string.Empty, "Etiquetas de lote geradas ");
+            this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiqueta, 0, string.Empty, string.Empty, "Etiquetas de lote geradas ");
 
             return View();
         }
@@ -144,7 +144,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             gerador.Executar();
 
             //registrar no histórico
-            this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiquetas, 0, string.Empty, string.Empty, "Etiquetas geradas ");
+            this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiqueta, 0, string.Empty, string.Empty, "Etiquetas geradas ");
 
             // Calls Index directly rather than redirecting, so the URL stays on this action and
             // the labels are already in Response.
@@ -212,7 +212,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             gerador.Executar();
 
             //registrar no histórico
-            this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiquetas, 0, string.Empty, string.Empty, "Etiquetas Personalizadas geradas ");
+            this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiqueta, 0, string.Empty, string.Empty, "Etiquetas Personalizadas geradas ");
 
             return Index();
         }
@@ -233,7 +233,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             gerador.Executar();
 
             //registrar no histórico
-            this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiquetas, 0, string.Empty, string.Empty, "Etiquetas geradas ");
+            this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.Etiqueta, 0, string.Empty, string.Empty, "Etiquetas geradas ");
 
             // Calls the GET overload directly, so the dropdown is built from ViewData, not from
             // the idCliente parameter.

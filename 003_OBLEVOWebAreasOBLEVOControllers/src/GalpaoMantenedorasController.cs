@@ -3,8 +3,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
     using System;
     using System.Web;
     using System.Web.Mvc;
-    using OBLEVO.Entities.Models;
-    using OBLEVO.Data.Business;
+    using global::OBLEVO.Entities.Models;
+    using global::OBLEVO.Data.Business;
 
     /// <summary>
     /// Restricted to the Administrador and Funcionário roles; the role names must match the stored
@@ -67,7 +67,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 galpaoMantenedoraBusiness.Salvar(galpaoMantenedora);
 
                 //registrar no histórico
-                this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.GalModM, galpaoMantenedora.IdGalpaoMantenedora, string.Empty, string.Empty, "Item criado: " + galpaoMantenedora.IdGalpaoMantenedora);
+                this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.GalpaoMantenedora, galpaoMantenedora.IdGalpaoMantenedora, string.Empty, string.Empty, "Item criado: " + galpaoMantenedora.IdGalpaoMantenedora);
 
                 return RedirectToAction("Index");
             }
@@ -116,7 +116,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 // what identifies the record being edited.
                 galpaoMantenedoraBusiness.Salvar(galpaoMantenedora);
                 //registrar no histórico
-                this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.GalModM, galpaoMantenedora.IdGalpaoMantenedora, string.Empty, string.Empty, "Item editado: " + galpaoMantenedora.IdGalpaoMantenedora);
+                this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.GalpaoMantenedora, galpaoMantenedora.IdGalpaoMantenedora, string.Empty, string.Empty, "Item editado: " + galpaoMantenedora.IdGalpaoMantenedora);
 
                 return RedirectToAction("Index");
             }
@@ -153,7 +153,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             }
 
             //registrar no histórico
-            this.historicoBusiness.Salvar(OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.GalModM, galpaomantenedora.IdGalpaoMantenedora, string.Empty, string.Empty, "Item excluído: " + galpaomantenedora.IdGalpaoMantenedora);
+            this.historicoBusiness.Salvar(global::OBLEVO.Entities.Models.Historico.TiposDeFuncionalidades.GalpaoMantenedora, galpaomantenedora.IdGalpaoMantenedora, string.Empty, string.Empty, "Item excluído: " + galpaomantenedora.IdGalpaoMantenedora);
 
             galpaoMantenedoraBusiness.Excluir(galpaomantenedora);
             return RedirectToAction("Index");

@@ -7,9 +7,7 @@ using System.Web.Mvc;
 using OBLEVO.Entities.Models;
 using OBLEVO.Data.Business;
 using OBLEVO.Data.Business.Models;
-using OBLEVO.Entities.Models.Validations;
 using System.IO;
-using OBLEVO.Infrastructure.Helper;
 using Microsoft.AspNet.Identity;
 using OBLEVO.Data.Business.Specs;
 
@@ -296,7 +294,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             var documentoBusiness = new DocumentoBusiness();
             if (ordemServico != null)
             {
-                ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.EmProcessoDeBaixaOuDevolucao;
+                ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.AguardandoConfirmacaoCliente;
                 foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
                 {
                     Documento documento = documentoBusiness.ObterUm(item.Documento.IdDocumento);
@@ -322,7 +320,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             var documentoBusiness = new DocumentoBusiness();
             if (ordemServico != null)
             {
-                ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.EmProcessoDeBaixaOuDevolucao;
+                ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.AguardandoConfirmacaoCliente;
                 foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
                 {
                     Documento documento = documentoBusiness.ObterUm(item.Documento.IdDocumento);
@@ -386,7 +384,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 return HttpNotFound();
             }
-            if (ordemServico.StatusOrdemServico == OrdemServico.StatusOrdemServicos.EmEntregaParaMantenedora)
+            if (ordemServico.StatusOrdemServico == OrdemServico.StatusOrdemServicos.EmTransporteMantenedora)
             {
                 return RedirectToAction("IndexGerenciarOSAtendente");
             }
@@ -490,7 +488,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 try
                 {
                     OrdemServicoBusiness ordemServicoBusiness = new OrdemServicoBusiness();
-                    OrdemServicoDTO osDTO = ordemServicoBusiness.ObterUmDTO(id,OrdemServico.TiposOrdemServicos.Baixa);
+                    OrdemServicoDTO osDTO = ordemServicoBusiness.ObterUmDTO(id,OrdemServico.TiposOrdemServicos.Devolucao);
 
                     if (osDTO == null)
                     {
@@ -529,7 +527,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             public ActionResult RecuperarOsPedidoPorUsuario()
             {
                 OrdemServicoDTO dtoOrdemServico = ordemServicoBusiness.RecuperarItensOSPorUsuario(User.Identity.GetUserId(), OrdemServico.TiposOrdemServicos.Pedido,
-                    OrdemServico.StatusOrdemServicos.EmUso);
+                    OrdemServico.StatusOrdemServicos.EmEdicao);
                 return Json(dtoOrdemServico, JsonRequestBehavior.AllowGet);
             }
 
@@ -585,8 +583,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             [HttpGet]
             public ActionResult RecuperarOsDevolucaoPorUsuario()
             {
-                OrdemServicoDTO dtoOrdemServico = ordemServicoBusiness.RecuperarItensOSPorUsuario(User.Identity.GetUserId(), OrdemServico.TiposOrdemServicos.Baixa,
-                    OrdemServico.StatusOrdemServicos.EmProcessoDeBaixa);
+                OrdemServicoDTO dtoOrdemServico = ordemServicoBusiness.RecuperarItensOSPorUsuario(User.Identity.GetUserId(), OrdemServico.TiposOrdemServicos.Devolucao,
+                    OrdemServico.StatusOrdemServicos.EmEdicaoDevolucao);
                 return Json(dtoOrdemServico, JsonRequestBehavior.AllowGet);
             }
 

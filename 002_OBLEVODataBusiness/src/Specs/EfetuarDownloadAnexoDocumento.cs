@@ -2,7 +2,7 @@ using System.IO;
 using System.Web;
 using OBLEVO.Data.Repository;
 using OBLEVO.Entities.Models;
-using OBLEVO.Entities.Models.Servico;
+using static OBLEVO.Entities.Models.Servico;
 
 namespace OBLEVO.Data.Business.Specs
 {
@@ -59,7 +59,7 @@ namespace OBLEVO.Data.Business.Specs
             {
                 FaturaBusiness faturaBusiness = new FaturaBusiness();
 
-                faturaBusiness.SalvarItemComposicaoFatura(FormaDeCalculoServico.Na, Usuario.Id, Usuario.IdCliente, ResultadoNome, 1);
+                faturaBusiness.SalvarItemComposicaoFatura(FormaDeCalculoServico.DownloadDeAnexos, Usuario.Id, Usuario.IdCliente, ResultadoNome, 1);
             }
         }
     }

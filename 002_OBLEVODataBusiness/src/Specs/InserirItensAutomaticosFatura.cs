@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OBLEVO.Entities.Models.Servico;
+using static OBLEVO.Entities.Models.Servico;
 using OBLEVO.Entities.Models;
 
 namespace OBLEVO.Data.Business.Specs
@@ -25,7 +25,7 @@ namespace OBLEVO.Data.Business.Specs
 
             foreach (var itensContrato in lstItensContrato)
             {
-                if (itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.CP)
+                if (itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.ContagemDeCaixas)
                 {
                     ItensFatura itensFatura = new ItensFatura();
 
@@ -39,7 +39,7 @@ namespace OBLEVO.Data.Business.Specs
                     faturaBusiness.SalvarItemFatura(itensFatura);
                 }
 
-                else if (itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.OS)
+                else if (itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.ContagemDeOsEntregues)
                 {
                     ItensFatura itensFatura = new ItensFatura();
 
@@ -52,9 +52,9 @@ namespace OBLEVO.Data.Business.Specs
 
                     faturaBusiness.SalvarItemFatura(itensFatura);
                 }
-                else if (itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.Na ||
-                    itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.RP ||
-                    itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.RA)
+                else if (itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.DownloadDeAnexos ||
+                    itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.Desarquivamentos ||
+                    itensContrato.Servico.FormaDeCalculo == FormaDeCalculoServico.Rearquivamentos)
                 {
                     ItensFatura itensFatura = new ItensFatura();
 

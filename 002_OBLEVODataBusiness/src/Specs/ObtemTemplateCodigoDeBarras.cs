@@ -7,7 +7,6 @@ using System.Web;
 using OBLEVO.Data.Business.Models;
 using OBLEVO.Data.Business.Specs.CodigoDeBarras;
 using OBLEVO.Entities.Models;
-using OBLEVO.Repository.UnitOfWork;
 using iTextSharp.text.html.simpleparser;
 using iTextSharp.text;
 

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using OBLEVO.Data.Business.Models;
 using OBLEVO.Data.Business.Specs.CodigoDeBarras;
 using OBLEVO.Entities.Models;
-using OBLEVO.Repository.UnitOfWork;
 
 
 namespace OBLEVO.Data.Business.Specs

@@ -6,7 +6,7 @@ namespace OBLEVO.Data.Business.Specs
     using System.Drawing;
     using System.Web;
 
-    public partial class OrdemServicoRelatorio : OBLEVO.Data.Business.ISpec
+    public partial class OrdemServicoRelatorio : OBLEVO.Data.Business.Specs.ISpec
     {
         private OrdemServico OS { get; set; }
         private string HtmlTemplate { get; set; }

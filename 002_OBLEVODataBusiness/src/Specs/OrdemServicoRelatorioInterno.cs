@@ -6,7 +6,6 @@ using System.Web;
 
 using OBLEVO.Data.Business.Specs.CodigoDeBarras;
 using OBLEVO.Entities.Models;
-using OBLEVO.Repository.UnitOfWork;
 
 namespace OBLEVO.Data.Business.Specs
 {

@@ -58,6 +58,8 @@ namespace OBLEVO.Data.DataContext
         public virtual DbSet<ItensComposicaoFatura> ItensComposicaoFatura { get; set; }
         public virtual DbSet<ExpurgoDocumento> ExpurgoDocumento { get; set; }
         public virtual DbSet<OBLEVO.Entities.Models.Views.DadosCliente> DadosCliente { get; set; }
+        public virtual DbSet<OBLEVO.Entities.Models.Views.ResumoCliente> ResumoCliente { get; set; }
+        public virtual DbSet<NumeracaoSequencialCaixa> NumeracaoSequencialCaixa { get; set; }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
@@ -68,6 +70,7 @@ namespace OBLEVO.Data.DataContext
             // Removing cascade delete means deleting a parent with dependent rows fails instead of
             // removing the children, and avoids multiple cascade paths.
             modelBuilder.Conventions.Remove<System.Data.Entity.ModelConfiguration.Conventions.OneToManyCascadeDeleteConvention>();
+            modelBuilder.Configurations.Add(new OBLEVO.Entities.Models.Views.ResumoClienteConfiguration());
             // Called after the removals so Identity still applies its own table mappings.
             base.OnModelCreating(modelBuilder);
         }

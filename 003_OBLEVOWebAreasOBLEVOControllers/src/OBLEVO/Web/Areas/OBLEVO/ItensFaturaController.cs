@@ -9,7 +9,7 @@ using OBLEVO.Entities.Models;
 using OBLEVO.Entities.Models.Generics;
 using Microsoft.AspNet.Identity;
 using OBLEVO.Data.Business;
-using OBLEVO.Entities.Models.Historico;
+using static OBLEVO.Entities.Models.Historico;
 using OBLEVO.Web.Models;
 using OBLEVO.Web.Areas.OBLEVO.Controllers;
 using System.Data.Entity.Validation;
@@ -82,7 +82,7 @@ namespace OBLEVO.Web.Areas.OBLEVO
                 db.ItensFatura.Add(itensFatura);
                 db.SaveChanges();
 
-                this.historicoBusiness.Salvar(TiposDeFuncionalidades.Itens, itensFatura.IdItensFatura, string.Empty,
+                this.historicoBusiness.Salvar(TiposDeFuncionalidades.ItemFatura, itensFatura.IdItensFatura, string.Empty,
                                              string.Empty, "Item criado: " + itensFatura.IdItensFatura);
 
                 var url = Url.Action("Index", "ItensFatura", new ItensFaturaModel<int>(itensFatura.IdFatura));
@@ -135,7 +135,7 @@ namespace OBLEVO.Web.Areas.OBLEVO
                 db.Entry(itensFatura).State = System.Data.Entity.EntityState.Modified;
                 db.Entry(itensFatura).Property(p => p.SolicitanteUserId).IsModified = false;
                 db.SaveChanges();
-                this.historicoBusiness.Salvar(TiposDeFuncionalidades.Itens, itensFatura.IdItensFatura, string.Empty,
+                this.historicoBusiness.Salvar(TiposDeFuncionalidades.ItemFatura, itensFatura.IdItensFatura, string.Empty,
                                              string.Empty, "Item editado: " + itensFatura.IdItensFatura);
                 var url = Url.Action("Index", "ItensFatura", new ItensFaturaModel<int>(itensFatura.IdFatura));
                 return Json(new MensagemResponse<bool, string>(true, url));
@@ -176,7 +176,7 @@ namespace OBLEVO.Web.Areas.OBLEVO
         {
             ItensFatura itensFatura = db.ItensFatura.Find(id);
 
-            this.historicoBusiness.Salvar(TiposDeFuncionalidades.Itens, itensFatura.IdItensFatura, string.Empty,
+            this.historicoBusiness.Salvar(TiposDeFuncionalidades.ItemFatura, itensFatura.IdItensFatura, string.Empty,
                                              string.Empty, "Item excluído: " + itensFatura.IdItensFatura);
 
             db.ItensFatura.Remove(itensFatura);
