@@ -77,10 +77,18 @@ namespace OBLEVO.Data.DataContext
 
         /// <summary>
         /// Drops and recreates the whole database on every initialization, so all data is lost; it
-        /// is not the initializer set in the constructor.
+        /// is not the initializer set in the constructor, whose migrations Seed calls Semear.
         /// </summary>
         public class ApplicationDbInitializer : DropCreateDatabaseAlways<DataContext>
         {
+            /// <summary>
+            /// Runs this seed on a database that is kept, without dropping it.
+            /// </summary>
+            public void Semear(DataContext context)
+            {
+                Seed(context);
+            }
+
             protected override void Seed(DataContext context)
             {
                 // Both managers share this context, so roles and the user land in the same
