@@ -1,7 +1,8 @@
 #!/bin/bash
-# Builds everything and runs all tests under Mono; the database tests need scripts/start-db.sh first.
+# Starts the database the tests need, builds everything and runs all tests under Mono.
 set -e
 cd "$(dirname "$0")/.."
+bash scripts/start-db.sh
 dotnet build -nologo -v q 003_OBLEVOWebAreasOBLEVOControllers/OBLEVO.Web.csproj
 dotnet build -nologo -v q tests/OBLEVO.Tests/OBLEVO.Tests.csproj
 mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \

@@ -82,7 +82,7 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             modelBuilder.Entity<TUser>().ToTable("AspNetUsers");
-            modelBuilder.Entity<IdentityUser>().HasMany(u => u.Roles).WithRequired().HasForeignKey(r => r.UserId);
+            modelBuilder.Entity<TUser>().HasMany(u => u.Roles).WithRequired().HasForeignKey(r => r.UserId);
             modelBuilder.Entity<IdentityRole>().ToTable("AspNetRoles").HasMany(r => r.Users).WithRequired().HasForeignKey(r => r.RoleId);
             modelBuilder.Entity<IdentityUserRole>().ToTable("AspNetUserRoles");
         }
