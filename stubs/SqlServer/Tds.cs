@@ -134,10 +134,10 @@ sealed class TdsReader(byte[] buf, int pos = 0)
             case 0x63 or 0x23 or 0x22: // NTEXT, TEXT, IMAGE
             {
                 U32(); if (t != 0x22) Bytes(5);
-                int ptr = U8();
-                if (ptr == 0) return (null, t == 0x22 ? NpgsqlDbType.Bytea : NpgsqlDbType.Text);
-                Bytes(ptr + 8);
-                var b = Bytes((int)U32());
+                // In an RPC parameter the value is a LONGLEN and the data, with no text pointer.
+                uint len = U32();
+                if (len == uint.MaxValue) return (null, t == 0x22 ? NpgsqlDbType.Bytea : NpgsqlDbType.Text);
+                var b = Bytes((int)len);
                 return t == 0x22 ? (b, NpgsqlDbType.Bytea) : ((t == 0x63 ? Encoding.Unicode : Encoding.Latin1).GetString(b), NpgsqlDbType.Text);
             }
             case 0x1F: return (null, NpgsqlDbType.Text);
