@@ -214,6 +214,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
                 return RedirectToAction("Index");
             }
+            ViewBag.IdCliente = new SelectList(setorBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", usuario.IdCliente);
+            ViewBag.RoleId = new SelectList(RoleManager.Roles.ToList(), "Name", "Name");
             return View(usuario);
         }
 
