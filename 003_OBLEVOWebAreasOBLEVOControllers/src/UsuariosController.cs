@@ -149,6 +149,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Create(Usuario usuario, params string[] selectedRoles)
         {
+            selectedRoles = selectedRoles ?? new string[0];
 
             //Vê se usuario não é Funcionário ou Digitador para obrigar cliente a estar preenchido
             if (!selectedRoles.Contains("Funcionário") && !selectedRoles.Contains("Digitador"))
@@ -283,6 +284,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit(Usuario usuario, params string[] selectedRole)
         {
+            selectedRole = selectedRole ?? new string[0];
             if (ModelState.IsValid)
             {
                 IList<string> userRoles = UserManager.GetRoles(usuario.Id);
