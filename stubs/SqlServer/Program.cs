@@ -1,4 +1,6 @@
-// Program.cs: entry point of the SQL Server stand-in (see /work/shared/DESIGN.md, "The database").
+// Stand-in for Microsoft SQL Server, which can't be had here: it speaks the part of SQL Server's
+// wire protocol (TDS) that Mono's SqlClient and EF6's SQL Server provider use, and runs each
+// statement, translated from T-SQL, on PostgreSQL through Npgsql. Program.cs is its entry point.
 // Reads settings.json (overridden by SQLSTANDIN_PORT / SQLSTANDIN_PG), prepares the PostgreSQL
 // database (catalog.sql), listens on 127.0.0.1 and runs one Session per TDS client connection.
 using System.Buffers.Binary;
