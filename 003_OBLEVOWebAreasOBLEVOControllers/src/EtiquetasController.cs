@@ -193,10 +193,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             }
 
             // Checked after the switch, so a null modelo falls through the switch unmatched before
-            // this returns Index.
+            // this shows the Index view.
             if (!modelo.HasValue || !quantidade.HasValue)
             {
-                return Index();
+                return View("Index");
             }
 
             string fileName = "TemplatePersonalizadaCorpo.html";
@@ -205,9 +205,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             // Despite its name, this variable holds the template's contents, not a file name.
             string fileNamePaginaPrincipal = System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", fileNamePrincipal)));
 
-            // idCliente.Value throws if no client id was sent, because only modelo and quantidade
-            // are checked above.
-            var gerador = new ObtemTemplateCodigoDeBarrasPersonalizado(corpo, fileNamePaginaPrincipal, modelo.Value, quantidade.Value, idCliente.Value, tamanhoImprimir, Response);
+            // Without a client the client tags are left empty.
+            var gerador = new ObtemTemplateCodigoDeBarrasPersonalizado(corpo, fileNamePaginaPrincipal, modelo.Value, quantidade.Value, idCliente, tamanhoImprimir, Response);
 
             gerador.Executar();
 

@@ -156,7 +156,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             int cli = idCliente == null ? 0 : (int)idCliente;
             int stor = idSetor == null ? 0 : (int)idSetor;
 
-            string d = "";
+            var d = new ViewsBusiness().ObterDadosRelatorioInventario(mnt, cli, stor);
             JsonResult rs = Json(d);
             // The length limit is raised so a large JSON payload does not go over the serializer's
             // default maximum.
