@@ -84,7 +84,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Edit([Bind(Include = "IdItemOrdemServico,IdDocumento,DataDevolucao,IdOrdemServico,EntregaraNaProximaOS,ObservacaoEntrega")] ItemOrdemServico itemOrdemServico)
+        public ActionResult Edit([Bind(Include = "IdItemOrdemServico,IdDocumento,DataDevolucao,IdOrdemServico,EntregaraNaProximaOS,ObservacaoEntrega,ProcessadaDevolucao,NumeroCaixaOrigem,NumeroLoteOrigem,NumeroCaixaDestino,NumeroLoteDestino,DetalheOsEmprestimo")] ItemOrdemServico itemOrdemServico)
         {
             if (ModelState.IsValid)
             {

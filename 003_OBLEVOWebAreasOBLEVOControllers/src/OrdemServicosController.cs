@@ -50,7 +50,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
                     int? idStatusTratado = (TempData["IdStatusOS"] != string.Empty) ? Convert.ToInt32(TempData["IdStatusOS"]) : (int?)null;
                     int? idTipoTratado = (TempData["IdTipoOS"] != string.Empty) ? Convert.ToInt32(TempData["IdTipoOS"]) : (int?)null;
-                    listaOrdemServico = ordemServicoBusiness.ObtemTodosComFiltros(idStatusTratado, idTipoTratado, form["txtNumero"], false);
+                    listaOrdemServico = ordemServicoBusiness.ObtemTodosComFiltros(idStatusTratado, idTipoTratado, form["Item2.txtNumero"], false);
                 }
                 else
                 {
@@ -633,7 +633,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
                 try
                 {
-                    ordemServicoBusiness.AtualizarStatusOS(ordemServico.IdOrdemServico, dataEntregaFim, hora);
+                    ordemServicoBusiness.AtualizarStatusOS(ordemServico.IdOrdemServico, dataEntregaFim, horaEntregaFim.ToString(@"hh\:mm"));
                     historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
                                               "OS : " + ordemServico.NomeOrdemServico + " - " + dataEntregaFim.ToString("dd/MM/yyyy") + horaEntregaFim.ToString());
 

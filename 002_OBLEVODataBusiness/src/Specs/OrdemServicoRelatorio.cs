@@ -75,7 +75,7 @@ namespace OBLEVO.Data.Business.Specs
                 htmlItemOS = htmlItemOS.Replace("[%DESCRITORES_DOCUMENTO%]", business.ObterDescricaoCompletaDocumento(itemOrdemServico.IdDocumento).ToString());
                 // Both NomeLote and NumeroCaixa are HTML-encoded. The "<br>" between them is
                 // literal markup, so it must stay outside the encoding.
-                htmlItemOS = htmlItemOS.Replace("[%LOCAL_DOCUMENTO%]", "Caixa: " + HttpUtility.HtmlEncode(itemOrdemServico.Documento.Lote.NomeLote) + "<br>Lote: " + HttpUtility.HtmlEncode(itemOrdemServico.Documento.Lote.Caixa.NumeroCaixa));
+                htmlItemOS = htmlItemOS.Replace("[%LOCAL_DOCUMENTO%]", "Caixa: " + HttpUtility.HtmlEncode(itemOrdemServico.Documento.Lote.Caixa.NumeroCaixa) + "<br>Lote: " + HttpUtility.HtmlEncode(itemOrdemServico.Documento.Lote.NomeLote));
                 htmlItemOS = htmlItemOS.Replace("[%OBSERVACAO_OS%]", HttpUtility.HtmlEncode(itemOrdemServico.ObservacaoEntrega));
                 // This runs once per item, but string.Replace removes every copy of each
                 // placeholder on the first call. The client, sector and address shown are

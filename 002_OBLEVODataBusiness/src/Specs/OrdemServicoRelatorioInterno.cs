@@ -61,7 +61,7 @@ namespace OBLEVO.Data.Business.Specs
                 }
 
                 l = l.Replace("[%SEQUENCIAL_DOCUMENTO%]", ios.Documento.SequencialNoLote.ToString());
-                l = l.Replace("[%DESCRITORES_DOCUMENTO%]", HttpUtility.HtmlEncode(db.ObterDescricaoCompletaDocumento(ios.IdDocumento).ToString()));
+                l = l.Replace("[%DESCRITORES_DOCUMENTO%]", db.ObterDescricaoCompletaDocumento(ios.IdDocumento).ToString());
 
                 // Box and batch text are HTML-encoded; only the line break between them is kept as
                 // markup.
