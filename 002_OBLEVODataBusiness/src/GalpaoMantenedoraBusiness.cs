@@ -69,12 +69,12 @@ namespace OBLEVO.Data.Business
         }
 
         /// <summary>
-        /// True when the same warehouse and Mantenedora pair is already linked; check it before
-        /// saving to keep pairs unique.
+        /// True when the same warehouse and Mantenedora pair is already linked, other than the link
+        /// idGalpaoMantenedora being edited; check it before saving to keep pairs unique.
         /// </summary>
-        public bool VerificaSeExisteRegistroDuplicado(int idGalpao, int idMantenedora)
+        public bool VerificaSeExisteRegistroDuplicado(int idGalpao, int idMantenedora, int idGalpaoMantenedora = 0)
         {
-            var lista = repositorio.Query(p => p.IdGalpao == idGalpao && p.IdMantenedora == idMantenedora).ToList();
+            var lista = repositorio.Query(p => p.IdGalpao == idGalpao && p.IdMantenedora == idMantenedora && p.IdGalpaoMantenedora != idGalpaoMantenedora).ToList();
 
             return lista.Any();
             

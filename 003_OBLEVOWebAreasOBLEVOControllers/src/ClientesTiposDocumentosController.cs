@@ -126,6 +126,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
             ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
             ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", clienteTipoDocumento.Setor.IdCliente);
+            ViewBag.IdDescritor = new SelectList(new DescritorBusiness().ObterTodos(), "IdDescritor", "NomeDescritor");
 
             return View(clienteTipoDocumento);
         }
@@ -179,6 +180,29 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             clienteBusiness.Excluir(clienteTipoDocumento);
             
             return RedirectToAction("Index");
+        }
+
+        // POST: OBLEVO/ClientesTiposDocumentos/AdicionarDescritor (from Edit: a descriptor of the type)
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public ActionResult AdicionarDescritor([Bind(Include = "IdClienteTipoDocumento,IdDescritor,Ordem,Requerido")] ClienteTipoDocumentoDescritor descritor)
+        {
+            if (ModelState.IsValid)
+            {
+                new ClienteTipoDocumentoDescritorBusiness().Salvar(descritor);
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumentoDescritor, descritor.IdClienteTipoDocumentoDescritor, String.Empty, String.Empty, "Item criado: " + descritor.IdDescritor);
+            }
+            return RedirectToAction("Edit", new { id = descritor.IdClienteTipoDocumento });
+        }
+
+        // POST: OBLEVO/ClientesTiposDocumentos/ExcluirDescritor/5
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public ActionResult ExcluirDescritor(int id, int idClienteTipoDocumento)
+        {
+            historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumentoDescritor, id, String.Empty, String.Empty, "Item excluído: " + id);
+            new ClienteTipoDocumentoDescritorBusiness().Excluir(new ClienteTipoDocumentoDescritor { IdClienteTipoDocumentoDescritor = id });
+            return RedirectToAction("Edit", new { id = idClienteTipoDocumento });
         }
 
         /// <summary>

@@ -102,9 +102,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [HttpPost]
         public ActionResult Edit([Bind(Include = "IdGalpaoMantenedora,IdMantenedora,IdGalpao")] GalpaoMantenedora galpaoMantenedora)
         {
-            // The check does not exclude the record being edited, so saving a link with an
-            // unchanged warehouse and organisation is rejected as a duplicate of itself.
-            bool existe = galpaoMantenedoraBusiness.VerificaSeExisteRegistroDuplicado(galpaoMantenedora.IdGalpao, galpaoMantenedora.IdMantenedora);
+            bool existe = galpaoMantenedoraBusiness.VerificaSeExisteRegistroDuplicado(galpaoMantenedora.IdGalpao, galpaoMantenedora.IdMantenedora, galpaoMantenedora.IdGalpaoMantenedora);
             if (existe)
             {
                 ModelState.AddModelError("", "Já existe um registro com este mesmo galpão e mantenedora.");

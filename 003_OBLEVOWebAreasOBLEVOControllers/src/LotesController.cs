@@ -135,7 +135,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             if (ModelState.IsValid)
             {
-                if (loteBusiness.ExisteRegistroMesmoNome(lote.NomeLote, null))
+                if (loteBusiness.ExisteRegistroMesmoNome(lote.NomeLote, lote.IdLote))
                 {
                     ModelState.AddModelError("", "Já existe um registro com este mesmo nome.");
                     ViewBag.IdCaixa = new SelectList(loteBusiness.ObtemTodasCaixas(), "IdCaixa", "NomeCaixa", lote.IdCaixa);

@@ -93,7 +93,7 @@ namespace OBLEVO.Web.Areas.OBLEVO
             var fatura = db.Fatura.FirstOrDefault(p => p.IdFatura == itensFatura.IdFatura);
 
             ViewBag.IdItensContrato = new SelectList(db.ItensContrato.Include("Servico")
-                                                                     .Where(p => p.IdContrato == fatura.IdContrato), "IdItensContrato", "Valor", itensFatura.IdItensContrato);
+                                                                     .Where(p => p.IdContrato == fatura.IdContrato), "IdItensContrato", "Servico.Descricao", itensFatura.IdItensContrato);
             ViewBag.IdFatura = new SelectList(db.Fatura, "IdFatura", "IdFatura", itensFatura.IdFatura);
 
             return View(itensFatura);
@@ -114,7 +114,7 @@ namespace OBLEVO.Web.Areas.OBLEVO
                 return HttpNotFound();
             }
             var fatura = db.Fatura.FirstOrDefault(p => p.IdFatura == itensFatura.IdFatura);
-            ViewBag.IdItensContrato = new SelectList(db.ItensContrato.Include("Servico").Where(p => p.IdContrato == fatura.IdContrato), "IdItensContrato", "Valor", itensFatura.IdItensContrato);
+            ViewBag.IdItensContrato = new SelectList(db.ItensContrato.Include("Servico").Where(p => p.IdContrato == fatura.IdContrato), "IdItensContrato", "Servico.Descricao", itensFatura.IdItensContrato);
             ViewBag.IdFatura = new SelectList(db.Fatura, "IdFatura", "IdFatura", itensFatura.IdFatura);
 
             return View(itensFatura);
@@ -144,7 +144,7 @@ namespace OBLEVO.Web.Areas.OBLEVO
              //else view
             var fatura = db.Fatura.FirstOrDefault(p => p.IdFatura == itensFatura.IdFatura);
             ViewBag.IdItensContrato = new SelectList(db.ItensContrato.Include("Servico")
-                                                                     .Where(p => p.IdContrato == fatura.IdContrato), "IdItensContrato", "Valor", itensFatura.IdItensContrato);
+                                                                     .Where(p => p.IdContrato == fatura.IdContrato), "IdItensContrato", "Servico.Descricao", itensFatura.IdItensContrato);
             ViewBag.IdFatura = new SelectList(db.Fatura, "IdFatura", "IdFatura", itensFatura.IdFatura);
 
             return View(itensFatura);
