@@ -356,7 +356,7 @@ namespace OBLEVO.Data.Business
                       },
                     DescricaoDocumento = p.DescricaoDocumento,
                     Disponivel = p.Disponivel,
-                    IdDocumento = p.IdLote
+                    IdDocumento = p.IdDocumento
                 }).ToList();
 
 
@@ -684,7 +684,7 @@ namespace OBLEVO.Data.Business
                 {
                     IdDocumento = documento.IdDocumento,
                     DescricaoDocumento = documento.DescricaoDocumento,
-                    DataDocumento = documento.DataCriacaoDocumento.ToString("yyyy-MM-dd"),
+                    DataDocumento = documento.DataDoDocumento.ToString("yyyy-MM-dd"),
                     SequencialDocumentoLote = documento.SequencialNoLote,
                     DescricaoTipoDocumento = documento.ClienteTipoDocumento.TipoDocumento.NomeTipoDocumento,
                     TemAnexo = documento.DocumentoFisico.Count > 0
@@ -858,7 +858,7 @@ namespace OBLEVO.Data.Business
             {
                 IdDocumento = documento.IdDocumento,
                 DescricaoDocumento = documento.DescricaoDocumento,
-                DataDocumento = documento.DataCriacaoDocumento.ToString("yyyy-MM-dd"),
+                DataDocumento = documento.DataDoDocumento.ToString("yyyy-MM-dd"),
                 SequencialDocumentoLote = documento.SequencialNoLote,
                 Descritores = new List<DescritorDTO>(),
                 IdTipoDocumento = documento.IdClienteTipoDocumento,
@@ -1011,7 +1011,7 @@ namespace OBLEVO.Data.Business
                 {
                     IdDocumento = item.IdDocumento,
                     DescricaoDocumento = item.DescricaoDocumento,
-                    DataDocumento = item.DataCriacaoDocumento.ToString("yyyy-MM-dd"),
+                    DataDocumento = item.DataDoDocumento.ToString("yyyy-MM-dd"),
                     SequencialDocumentoLote = item.SequencialNoLote,
                     NumeroCaixa = item.Lote.Caixa.NumeroCaixa,
                     NumeroLote = Convert.ToInt32(item.Lote.NumeroLote),

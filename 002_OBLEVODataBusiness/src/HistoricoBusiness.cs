@@ -73,10 +73,8 @@ namespace OBLEVO.Data.Business
             Historico Historico = null;
             ItemOrdemServicoBusiness itemOrdemServicoBusiness = new ItemOrdemServicoBusiness();
             var OS = itemOrdemServicoBusiness.ObtemTodosItemDaOSDocumento(id);
-            if (OS != null)
+            if (OS.Any())
             {
-                // An empty but non-null result leaves os null, and reading os.IdOrdemServico on
-                // the next line then throws.
                 var os = OS.OrderByDescending(p => p.IdOrdemServico).FirstOrDefault();
                 var historicos = repositorio.Query(p => p.IdTipoFuncionalidade == Historico.TiposDeFuncionalidades.OrdemServico && p.IdRegistroHistorico == os.IdOrdemServico, "Usuario").OrderByDescending(p => p.IdHistorico);
                 Historico = historicos.FirstOrDefault();

@@ -64,7 +64,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 // save leaves no audit record of the creation.
                 campoDocumentoBusiness.Salvar(campoDocumento);
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CampoDocumento, campoDocumento.IdCampoDocumento, string.Empty, string.Empty, "Item criado: " + campoDocumento.ValorCampo);
-                string url = Url.Action("Index", "CamposDocumentos", new { campoDocumento.IdDocumento });
+                string url = Url.Action("Index", "CamposDocumentos", new { id = campoDocumento.IdDocumento });
                 // A successful post answers with JSON holding the list URL rather than a redirect.
                 // An invalid post answers with the form HTML, so the calling script must handle
                 // both shapes.
@@ -102,7 +102,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 campoDocumentoBusiness.Salvar(campoDocumento);
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.CampoDocumento, campoDocumento.IdCampoDocumento, string.Empty, string.Empty, "Item editado: " + campoDocumento.ValorCampo);
-                string url = Url.Action("Index", "CamposDocumentos", new { campoDocumento.IdDocumento });
+                string url = Url.Action("Index", "CamposDocumentos", new { id = campoDocumento.IdDocumento });
                 return Json(new { success = true, url });
             }
             // As in Create, the descriptor list is rebuilt so the redisplayed form keeps the

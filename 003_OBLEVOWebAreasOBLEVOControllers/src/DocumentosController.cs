@@ -715,7 +715,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                         documentoDigital.Descricao = nomeArquivo;
                         var documentoDigitalBusiness = new DocumentoDigitalBusiness();
                         documentoDigitalBusiness.Salvar(documentoDigital);
-                        historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.DocumentoDigital, documentoDigital.IdDocumentoDigital, String.Empty, String.Empty, "Item excluído: " + documentoDigital.Descricao);
+                        historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.DocumentoDigital, documentoDigital.IdDocumentoDigital, String.Empty, String.Empty, "Item criado: " + documentoDigital.Descricao);
                     }
                     else
                     {

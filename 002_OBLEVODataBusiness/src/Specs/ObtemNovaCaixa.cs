@@ -34,9 +34,8 @@ namespace OBLEVO.Data.Business.Specs
             Caixa caixa = repositorio.ObtemMaiorCaixaDoCliente(this.Cliente);
 
             // The next number is the client's highest box number plus one, so "41" gives "Caixa
-            // 42"; a NumeroCaixa that is not an integer makes Convert.ToInt32 throw, and an empty
-            // one converts to 0 and yields "Caixa 1".
-            caixaPossivel.Descricao = "Caixa " + ( Convert.ToInt32(caixa.NumeroCaixa) + 1 );
+            // 42"; a client with no box yet gets "Caixa 1".
+            caixaPossivel.Descricao = "Caixa " + ( (caixa == null ? 0 : Convert.ToInt32(caixa.NumeroCaixa)) + 1 );
 
 			this.Retorno = caixaPossivel;
 		}		

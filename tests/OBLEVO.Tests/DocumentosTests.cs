@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using OBLEVO.Data.Business;
+using OBLEVO.Data.Business.Specs;
+using OBLEVO.Entities.Models;
+using Xunit;
+
+namespace OBLEVO.Tests
+{
+    /// <summary>
+    /// The document screens' paths: fast entry by box and lot, the client's list, availability,
+    /// attachments and the search rules that BancoDeDadosTests leaves out.
+    /// </summary>
+    public class DocumentosTests
+    {
+        [Fact]
+        public void EntradaRapidaCriaCaixaLoteEDocumentosEEditaSemPerderAData()
+        {
+            var dados = new Dados();
+            var negocio = new DocumentoBusiness();
+            var caixa = negocio.CriarNovaCaixaCliente(dados.Cliente.IdCliente);
+            var idLote = negocio.CriarNovoLoteCliente(dados.Cliente.IdCliente, Convert.ToInt32(caixa.NumeroCaixa)).ListaLotes.Last().idLote;
+            var primeiro = dados.NovoDocumento(idLote, "Ana", "contrato", null, new DateTime(2020, 2, 3));
+            var segundo = dados.NovoDocumento(idLote, "Rui", "recibo");
+
+            var lote = new DocumentoBusiness().ObterListaDocumentosPorLote(idLote);
+            Assert.Equal(new[] { segundo, primeiro }, lote.Select(d => d.IdDocumento));
+            Assert.Equal(new[] { 2, 1 }, lote.Select(d => d.SequencialDocumentoLote));
+
+            var lido = new DocumentoBusiness().ObterDocumentoComDescritores(primeiro);
+            Assert.Equal("2020-02-03", lido.DataDocumento);
+            Assert.Equal("ANA", lido.Descritores.Single(d => d.idDescritor == dados.Nome.IdDescritor).ValorDescritor);
+            var valores = lido.Descritores.ToDictionary(d => d.idDescritor.ToString(), d => d.ValorDescritor);
+            valores[dados.Assunto.IdDescritor.ToString()] = "aditivo";
+            new DocumentoBusiness().InserirDocumento(primeiro, idLote, dados.Cliente.IdCliente, dados.Setor.IdSetor,
+                DateTime.Parse(lido.DataDocumento), lido.IdTipoDocumento, valores);
+
+            var editado = new DocumentoBusiness().ObterUmComIncludes(primeiro);
+            Assert.Equal(new DateTime(2020, 2, 3), editado.DataDoDocumento);
+            Assert.Contains("<B>ADITIVO</B>", editado.DescricaoDocumento);
+
+            new DocumentoBusiness().ExcluirDocumento(segundo);
+            Assert.Equal(new[] { primeiro }, new DocumentoBusiness().ObterListaDocumentosPorLote(idLote).Select(d => d.IdDocumento));
+        }
+
+        [Fact]
+        public void EntradaRapidaRecusaObrigatorioVazioDataFuturaECaixaCheiaEApontaLoteVazio()
+        {
+            var dados = new Dados();
+            var proxima = new ObtemNovaCaixa(dados.Cliente, new DocumentoBusiness(), "");
+            proxima.Executar();
+            Assert.Equal("Caixa 1", proxima.Retorno.Descricao);
+
+            var idLote = dados.NovoLote();
+            Assert.Equal("Descritor Obrigatório não preenchido", Assert.Throws<Exception>(() => dados.NovoDocumento(idLote, "", "sem nome")).Message);
+            Assert.Equal("A Data Não pode ser maior que a data atual.", Assert.Throws<Exception>(() => dados.NovoDocumento(idLote, "Ana", "", null, DateTime.Now.AddDays(1))).Message);
+            Assert.Empty(new DocumentoBusiness().ObterListaDocumentosPorLote(idLote));
+            Assert.Equal(new[] { idLote }, new LoteBusiness().ObterLotesVazios(dados.Cliente.IdCliente).Select(l => l.IdLote));
+
+            new DocumentoBusiness().CriarNovoLoteCliente(dados.Cliente.IdCliente, 1);
+            new DocumentoBusiness().CriarNovoLoteCliente(dados.Cliente.IdCliente, 1);
+            Assert.Equal("Caixa Cheia. É Necessário criar uma nova Caixa.",
+                Assert.Throws<Exception>(() => new DocumentoBusiness().CriarNovoLoteCliente(dados.Cliente.IdCliente, 1)).Message);
+        }
+
+        [Fact]
+        public void UsuarioClienteVeOsPropriosDocumentosSoDosSeusSetores()
+        {
+            var dados = new Dados();
+            var idLote = dados.NovoLote();
+            var doSetor = dados.NovoDocumento(idLote, "Ana", "contrato");
+            var outroSetor = new Setor { NomeSetor = "Outro " + dados.Sufixo, IdCliente = dados.Cliente.IdCliente };
+            new SetorBusiness().Salvar(outroSetor);
+            new DocumentoBusiness().InserirDocumento(0, idLote, dados.Cliente.IdCliente, outroSetor.IdSetor, DateTime.Today,
+                dados.ClienteTipoDocumento.IdClienteTipoDocumento, new Dictionary<string, string> { [dados.Nome.IdDescritor.ToString()] = "Rui" });
+            var usuario = dados.NovoUsuario("Cliente");
+
+            var lista = new DocumentoBusiness().ObtemTodosDoClienteComInclude(dados.Cliente.IdCliente, null, null, null, null, usuario.Id);
+            Assert.Equal(new[] { doSetor }, lista.Select(d => d.IdDocumento));
+
+            var auditoria = new DocumentoBusiness().PesquisaDeDocumentos(dados.Cliente.IdCliente, outroSetor.IdSetor, usuario.Id, idLote);
+            Assert.Empty(auditoria);
+        }
+
+        [Fact]
+        public void DocumentoQueNuncaSaiuNaoTemQuemOTenha()
+        {
+            var dados = new Dados();
+            var id = dados.NovoDocumento(dados.NovoLote(), "Ana", "contrato");
+
+            Assert.Null(new HistoricoBusiness().VerificaDisponibilidadeDocumento(id));
+        }
+
+        [Fact]
+        public void AnexoListadoDoDocumentoERemovidoPeloNome()
+        {
+            var dados = new Dados();
+            var id = dados.NovoDocumento(dados.NovoLote(), "Ana", "contrato");
+            var arquivo = "anexo" + dados.Sufixo + ".txt";
+            new DocumentoDigitalBusiness().Salvar(new DocumentoDigital { IdDocumento = id, Arquivo = arquivo, Descricao = arquivo, DataCriacao = DateTime.Now });
+
+            Assert.Equal(new[] { arquivo }, new DocumentoDigitalBusiness().ObtemListaDeUmDocumento(id).Select(a => a.Arquivo));
+            Assert.True(new DocumentoBusiness().ObterListaDocumentosPorLote(new DocumentoBusiness().ObterUm(id).IdLote).Single().TemAnexo);
+
+            new DocumentoBusiness().RemoverDocumentoDigital(arquivo);
+            Assert.Empty(new DocumentoDigitalBusiness().ObtemListaDeUmDocumento(id));
+        }
+
+        [Fact]
+        public void PesquisaSemValoresTrazOTipoDoSetorMenosOsExpurgados()
+        {
+            var dados = new Dados();
+            var idLote = dados.NovoLote();
+            var ana = dados.NovoDocumento(idLote, "Ana", "contrato");
+            var expurgado = dados.NovoDocumento(idLote, "Rui", "recibo");
+            new DocumentoBusiness().ExpurgarDocumentos(new[] { expurgado });
+            var outros = new Dados();
+            outros.NovoDocumento(outros.NovoLote(), "Ana", "contrato");
+
+            var vazios = new Dictionary<string, string> { [dados.Nome.IdDescritor.ToString()] = "", ["99999"] = "" };
+            var achados = new DocumentoBusiness().PesquisaDeDocumentos(dados.Cliente.IdCliente, dados.Setor.IdSetor,
+                dados.ClienteTipoDocumento.IdClienteTipoDocumento, "", vazios);
+
+            Assert.Equal(new[] { ana }, achados.Select(d => d.IdDocumento));
+        }
+    }
+}
