@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")/.."
 mkdir -p .run
-service postgresql start > /dev/null
+service postgresql start > /dev/null 2>&1 || pg_ctlcluster $(pg_lsclusters -h | head -1 | cut -d' ' -f1,2) start
 for i in $(seq 30); do su postgres -c "psql -qAtc 'select 1'" > /dev/null 2>&1 && break; sleep 1; done
 su postgres -c "psql -qAtc \"select 1 from pg_roles where rolname = 'oblevo'\"" | grep -q 1 ||
     su postgres -c "psql -qc \"create role oblevo login superuser password 'oblevo'\""
