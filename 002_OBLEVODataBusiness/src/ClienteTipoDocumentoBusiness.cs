@@ -40,9 +40,10 @@ namespace OBLEVO.Data.Business
                 {
                     instanciaClienteTipoDocumentoDescritor.Excluir(item);
                 }
-                // Deleted through a new repository: this one's context still tracks the removed
-                // descriptor rows and would refuse to orphan them.
-                new ClienteTipoDocumentoBusiness().repositorio.Delete(entity);
+                // Reloaded after the children are gone so the entity deleted carries the current
+                // descriptor collection rather than the stale one passed in.
+                entity = this.ObterUmComDescritores(entity.IdClienteTipoDocumento);
+                repositorio.Delete(entity);
             } else
             {
                 // With no descriptors loaded on the entity, it is deleted directly; any descriptor

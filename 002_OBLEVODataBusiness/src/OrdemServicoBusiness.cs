@@ -301,9 +301,11 @@ namespace OBLEVO.Data.Business
                 {
                     itBusiness.Excluir(item);
                 }
-                // The items were deleted through another context while this repository still tracks
-                // them, so the order is deleted through a fresh repository.
-                RepositoryFactory<OrdemServico>.Criar().Delete(entity);
+                // The order is reloaded after its items are deleted so the entity handed to Delete
+                // no longer points at removed items.
+                entity = ObterUm(entity.IdOrdemServico);
+
+                repositorio.Delete(entity);
             }
             else
             {

@@ -10,7 +10,8 @@ namespace OBLEVO.Repository.Implementation
 {
     /// <summary>
     /// EF6 repository over its own context. Queries run in the database with the given filter and
-    /// includes and are returned as in-memory lists.
+    /// includes and are returned as in-memory lists that the context does not track, so rows
+    /// changed or removed elsewhere never go stale here.
     /// </summary>
     public class ApplicationRepository<T, TContext> : IRepository<T>
         where T : class
@@ -20,7 +21,7 @@ namespace OBLEVO.Repository.Implementation
 
         private IQueryable<T> Set(string[] includes)
         {
-            IQueryable<T> query = context.Set<T>();
+            IQueryable<T> query = context.Set<T>().AsNoTracking();
             foreach (var include in includes)
                 query = query.Include(include);
             return query;
