@@ -959,6 +959,14 @@ namespace OBLEVO.Data.Business
             // barcode.
             var result = db.Documento.SqlQuery(Query, parametros.ToArray()).ToList();
 
+            //Analisando o Usuario dependendo do perfil
+            if (!string.IsNullOrEmpty(IdUsuario))
+            {
+                List<int> listaSetores = new UsuarioBusiness().ObterUmComIncludes(IdUsuario).UsuarioSetor.Select(setores => setores.IdSetor).ToList();
+                if (listaSetores.Count > 0)
+                    result = result.Where(p => listaSetores.Contains((int)p.IdSetor)).ToList();
+            }
+
             var list = PreencherDocumentoDTO(result);
             return list;
         }

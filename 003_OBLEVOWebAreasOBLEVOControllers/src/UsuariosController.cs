@@ -262,8 +262,16 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             });
             
             ViewBag.IdCliente = new SelectList(setorBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", user.IdCliente);
+            CarregaSetores(user);
 
             return View(user);
+        }
+
+        // Setores do cliente do usuário, e os que o usuário já tem, para as caixas de marcar da edição
+        private void CarregaSetores(Usuario usuario)
+        {
+            ViewBag.Setores = usuario.IdCliente == null ? new List<Setor>() : setorBusiness.CarregaSetoresDoCliente(usuario.IdCliente.Value);
+            ViewBag.SetoresDoUsuario = db.UsuarioSetor.Where(s => s.IdUsuario == usuario.Id).Select(s => s.IdSetor).ToList();
         }
 
         /// <summary>
@@ -282,9 +290,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Edit(Usuario usuario, params string[] selectedRole)
+        public ActionResult Edit(Usuario usuario, int[] selectedSetor, params string[] selectedRole)
         {
             selectedRole = selectedRole ?? new string[0];
+            selectedSetor = selectedSetor ?? new int[0];
             if (ModelState.IsValid)
             {
                 IList<string> userRoles = UserManager.GetRoles(usuario.Id);
@@ -302,6 +311,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 }
 
                 db.Entry(usuario).State = EntityState.Modified;
+
+                //Setores marcados entram, desmarcados saem
+                db.UsuarioSetor.RemoveRange(db.UsuarioSetor.Where(s => s.IdUsuario == usuario.Id && !selectedSetor.Contains(s.IdSetor)));
+                var setoresAtuais = db.UsuarioSetor.Where(s => s.IdUsuario == usuario.Id).Select(s => s.IdSetor).ToList();
+                db.UsuarioSetor.AddRange(selectedSetor.Except(setoresAtuais).Select(idSetor => new UsuarioSetor { IdUsuario = usuario.Id, IdSetor = idSetor }));
                 db.SaveChanges();
 
                 //Editar senha
@@ -325,6 +339,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             });
 
             ViewBag.IdCliente = new SelectList(setorBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", usuario.IdCliente);
+            CarregaSetores(usuario);
 
             return View(usuario);
         }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
 using OBLEVO.Data.DataContext;
 using OBLEVO.Data.Business;
 using OBLEVO.Entities.Models;
+using OBLEVO.Web.Areas.OBLEVO.Controllers;
 
 namespace OBLEVO.Tests
 {
@@ -65,8 +68,8 @@ namespace OBLEVO.Tests
         }
 
         /// <summary>
-        /// A user of the client with the given role, who may see the client's department; the
-        /// password is "senha123".
+        /// A user of the client with the given role, who may see the client's department (ticked
+        /// on Usuarios/Edit); the password is "senha123".
         /// </summary>
         public Usuario NovoUsuario(string role)
         {
@@ -76,8 +79,7 @@ namespace OBLEVO.Tests
                 var usuario = new Usuario { UserName = role + Sufixo, Nome = role, Sobrenome = Sufixo, Email = "u@teste.com", IdCliente = Cliente.IdCliente };
                 userManager.Create(usuario, "senha123");
                 userManager.AddToRole(usuario.Id, role);
-                db.UsuarioSetor.Add(new UsuarioSetor { IdUsuario = usuario.Id, IdSetor = Setor.IdSetor });
-                db.SaveChanges();
+                new UsuariosController().Edit(db.Users.AsNoTracking().Single(u => u.Id == usuario.Id), new[] { Setor.IdSetor }, role);
                 return usuario;
             }
         }

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using OBLEVO.Data.Business;
 using OBLEVO.Data.Business.Specs;
+using OBLEVO.Data.DataContext;
 using OBLEVO.Entities.Models;
+using OBLEVO.Web.Areas.OBLEVO.Controllers;
 using Xunit;
 
 namespace OBLEVO.Tests
@@ -72,15 +75,24 @@ namespace OBLEVO.Tests
             var doSetor = dados.NovoDocumento(idLote, "Ana", "contrato");
             var outroSetor = new Setor { NomeSetor = "Outro " + dados.Sufixo, IdCliente = dados.Cliente.IdCliente };
             new SetorBusiness().Salvar(outroSetor);
-            new DocumentoBusiness().InserirDocumento(0, idLote, dados.Cliente.IdCliente, outroSetor.IdSetor, DateTime.Today,
-                dados.ClienteTipoDocumento.IdClienteTipoDocumento, new Dictionary<string, string> { [dados.Nome.IdDescritor.ToString()] = "Rui" });
+            var rui = new Dictionary<string, string> { [dados.Nome.IdDescritor.ToString()] = "Rui" };
+            var doOutro = new DocumentoBusiness().InserirDocumento(0, idLote, dados.Cliente.IdCliente, outroSetor.IdSetor, DateTime.Today,
+                dados.ClienteTipoDocumento.IdClienteTipoDocumento, rui);
             var usuario = dados.NovoUsuario("Cliente");
+            Func<IEnumerable<int>> lista = () => new DocumentoBusiness().ObtemTodosDoClienteComInclude(dados.Cliente.IdCliente, null, null, null, null, usuario.Id).Select(d => d.IdDocumento);
+            Func<IEnumerable<int>> pesquisa = () => new DocumentoBusiness().PesquisaDeDocumentos(dados.Cliente.IdCliente, outroSetor.IdSetor,
+                dados.ClienteTipoDocumento.IdClienteTipoDocumento, usuario.Id, rui).Select(d => d.IdDocumento);
 
-            var lista = new DocumentoBusiness().ObtemTodosDoClienteComInclude(dados.Cliente.IdCliente, null, null, null, null, usuario.Id);
-            Assert.Equal(new[] { doSetor }, lista.Select(d => d.IdDocumento));
-
+            Assert.Equal(new[] { doSetor }, lista());
+            Assert.Empty(pesquisa());
             var auditoria = new DocumentoBusiness().PesquisaDeDocumentos(dados.Cliente.IdCliente, outroSetor.IdSetor, usuario.Id, idLote);
             Assert.Empty(auditoria);
+
+            // Usuarios/Edit with only the other department ticked
+            using (var db = new DataContext())
+                new UsuariosController().Edit(db.Users.AsNoTracking().Single(u => u.Id == usuario.Id), new[] { outroSetor.IdSetor }, "Cliente");
+            Assert.Equal(new[] { doOutro }, lista());
+            Assert.Equal(new[] { doOutro }, pesquisa());
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace OBLEVO.Tests
             Assert.NotNull(Entrar(usuario.UserName, "segredo1"));
             Assert.Null(Entrar(usuario.UserName, "errada"));
 
-            new UsuariosController().Edit(usuario, "Digitador");
+            new UsuariosController().Edit(usuario, null, "Digitador");
             using (var db = new DataContext())
                 Assert.Equal(new[] { "Digitador" }, new UserManager<Usuario>(new UserStore<Usuario>(db)).GetRoles(usuario.Id));
             Assert.NotNull(Entrar(usuario.UserName, "segredo1"));
