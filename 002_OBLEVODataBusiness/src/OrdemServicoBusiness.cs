@@ -161,6 +161,7 @@ namespace OBLEVO.Data.Business
                 // This branch lists no EmEdicao orders, unlike the narrower branches below.
                 var queryOSMantenedora = this.db.OrdemServico.Include("ItemOrdemServico")
                                                              .Include("ItemOrdemServico.Documento")
+                                                             .Include("Cliente")
                                                              .Where(o => o.StatusOrdemServico == OrdemServico.StatusOrdemServicos.AguardandoConfirmacaoCliente ||
                                                                         o.StatusOrdemServico == OrdemServico.StatusOrdemServicos.EmAnalise ||
                                                                         o.StatusOrdemServico == OrdemServico.StatusOrdemServicos.Separando||
@@ -227,6 +228,7 @@ namespace OBLEVO.Data.Business
             {
                 var queryOSMantenedora = this.db.OrdemServico.Include("ItemOrdemServico")
                                                               .Include("ItemOrdemServico.Documento")
+                                                              .Include("Cliente")
                                                               .Where(o => o.IdCliente == idCliente &&
                                                                           o.IdSetor == idSetor &&
                                                                          (o.StatusOrdemServico == OrdemServico.StatusOrdemServicos.EmEdicao ||

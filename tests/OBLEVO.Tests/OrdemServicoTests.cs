@@ -148,6 +148,17 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
+        public void PainelListaAOSEmTramiteEmCadaFiltro()
+        {
+            NaOS(dados.NovoDocumento(lote, "A", "X"), OrdemServico.TiposOrdemServicos.Pedido);
+            var id = Finalizar(OrdemServico.TiposOrdemServicos.Pedido, Status.EmEdicao).IdOrdemServico;
+            int mantenedora = dados.Mantenedora.IdMantenedora, idCliente = dados.Cliente.IdCliente;
+
+            foreach (var filtro in new[] { new[] { 0, 0, 0 }, new[] { mantenedora, 0, 0 }, new[] { mantenedora, idCliente, 0 }, new[] { mantenedora, idCliente, dados.Setor.IdSetor } })
+                Assert.Contains(id, business.RecuperarItensOSPorCliente(filtro[0], filtro[1], filtro[2]).Select(o => o.IdOrdemServico));
+        }
+
+        [Fact]
         public void AtendenteEncontraAOSSoPeloNumero()
         {
             NaOS(dados.NovoDocumento(lote, "A", "X"), OrdemServico.TiposOrdemServicos.Pedido);
