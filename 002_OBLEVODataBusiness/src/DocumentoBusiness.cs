@@ -563,13 +563,13 @@ namespace OBLEVO.Data.Business
                 {
                     // On insert, IdDocumento is still 0 here, so each new field is linked by id 0
                     // until SaveChanges. How EF resolves that link is not shown in this code.
-                    descricaoDocumento.AppendLine(AtualizaDescritorDocumento(documento.IdDocumento, Convert.ToInt32(descritor.Key), descritor.Value) + "<br />");
+                    descricaoDocumento.AppendLine(AtualizaDescritorDocumento(documento.IdDocumento, Convert.ToInt32(descritor.Key), descritor.Value) + "<BR />");
                 }
             }
 
             // The description is rebuilt only from the descriptors sent in this call. On edit,
             // fields left out drop out of the description but keep their stored values.
-            documento.DescricaoDocumento = descricaoDocumento.ToString().ToUpperInvariant();
+            documento.DescricaoDocumento = descricaoDocumento.ToString();
 
             // One SaveChanges writes the document and all of its fields together.
             db.SaveChanges();
@@ -634,8 +634,8 @@ namespace OBLEVO.Data.Business
 
         /// <summary>
         /// Updates the field's value, or adds a new field to the context without saving. It returns
-        /// the HTML fragment that goes into the description, with the value HTML-encoded there and
-        /// stored upper-case.
+        /// the upper-case HTML fragment that goes into the description, with the value stored
+        /// upper-case and HTML-encoded there.
         /// </summary>
         private string AtualizaDescritorDocumento(int idDocumento, int idDescritor, string Valor)
         {
@@ -662,7 +662,7 @@ namespace OBLEVO.Data.Business
             {
                 campoDocumento.Descritor = new DescritorBusiness().ObterUm(campoDocumento.IdDescritor);
             }
-            return campoDocumento.Descritor.NomeDescritor + ": <b>" + WebUtility.HtmlEncode(Valor) + "</b> ";
+            return (campoDocumento.Descritor.NomeDescritor + ": <b>").ToUpperInvariant() + WebUtility.HtmlEncode(campoDocumento.ValorCampo) + "</B> ";
         }
 
         public List<DocumentoDTO> ObterListaDocumentosPorLote(int idLote)

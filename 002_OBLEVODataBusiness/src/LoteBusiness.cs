@@ -142,18 +142,18 @@ namespace OBLEVO.Data.Business
 
 
         /// <summary>
-        /// Names are compared trimmed and upper-cased, so " lote a" and "LOTE A" collide. Pass id
-        /// when editing so the record does not match itself.
+        /// Names are compared trimmed and upper-cased within the box, so " lote a" and "LOTE A"
+        /// collide in one box. Pass id when editing so the record does not match itself.
         /// </summary>
-        public bool ExisteRegistroMesmoNome(string nome, int? id = null)
+        public bool ExisteRegistroMesmoNome(string nome, int idCaixa, int? id = null)
         {
             if (id != null)
             {
-                return repositorio.Query(p => p.NomeLote.Trim().ToUpper() == nome.Trim().ToUpper() && p.IdLote != id).Any();
+                return repositorio.Query(p => p.NomeLote.Trim().ToUpper() == nome.Trim().ToUpper() && p.IdLote != id && p.IdCaixa == idCaixa).Any();
             }
             else
             {
-                return repositorio.Query(p => p.NomeLote.Trim().ToUpper() == nome.Trim().ToUpper()).Any();
+                return repositorio.Query(p => p.NomeLote.Trim().ToUpper() == nome.Trim().ToUpper() && p.IdCaixa == idCaixa).Any();
             }
         }
     }

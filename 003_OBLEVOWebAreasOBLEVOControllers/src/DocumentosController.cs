@@ -237,8 +237,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 if (form["item.Descritor.NomeDescritor"] != null && form["item.ValorCampo"] != null)
                 {
-                    var nomeDescritores = form["item.Descritor.NomeDescritor"].Split(',');
-                    var descritoresValores = form["item.ValorCampo"].Split(',');
+                    var nomeDescritores = form.GetValues("item.Descritor.NomeDescritor");
+                    var descritoresValores = form.GetValues("item.ValorCampo");
                     documentoBusiness.SalvarCampos(documento.IdDocumento, nomeDescritores, descritoresValores);
                     documento.DescricaoDocumento = RetornaTodosDescritoresComValores(documento, form);
                 }
@@ -248,7 +248,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 return RedirectToAction("Index");
             }
 
-            return View(documento);
+            return Edit(documento.IdDocumento);
         }
 
         [Authorize(Roles = "Administrador, Funcionário")]
@@ -475,8 +475,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 if (form != null && form["item.Descritor.NomeDescritor"] != null && form["item.ValorCampo"] != null)
                 {
-                    var nomeDescritores = form["item.Descritor.NomeDescritor"].Split(',');
-                    var descritoresValores = form["item.ValorCampo"].Split(',');
+                    var nomeDescritores = form.GetValues("item.Descritor.NomeDescritor");
+                    var descritoresValores = form.GetValues("item.ValorCampo");
                     for (int j = 0; j < nomeDescritores.Length; j++)
                     {
                         if (descritoresValores[j] != string.Empty)
@@ -498,7 +498,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                     {
                         descricaoDoDocumento = descricaoDoDocumento + item.NomeDescritor + ", ";
                     }
-                    descricaoDoDocumento = descricaoDoDocumento.Remove(descricaoDoDocumento.Length - 2);
+                    if (descricaoDoDocumento != string.Empty)
+                        descricaoDoDocumento = descricaoDoDocumento.Remove(descricaoDoDocumento.Length - 2);
                 }
             }
             else

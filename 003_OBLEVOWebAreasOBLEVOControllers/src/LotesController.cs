@@ -87,7 +87,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 // Lot names must be unique; on a clash the error uses an empty key so it appears
                 // in the validation summary rather than beside one field.
-                if (loteBusiness.ExisteRegistroMesmoNome(lote.NomeLote, lote.IdLote))
+                if (loteBusiness.ExisteRegistroMesmoNome(lote.NomeLote, lote.IdCaixa, lote.IdLote))
                 {
                     ModelState.AddModelError("", "Já existe um registro com este mesmo nome.");
                     // The box list is rebuilt with the posted IdCaixa because ViewBag is lost
@@ -131,11 +131,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         // obter mais detalhes, veja https://go.microsoft.com/fwlink/?LinkId=317598.
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Edit([Bind(Include = "IdLote,IdCaixa,NumeroLote,NomeLote,PercentualLoteCheio")] Lote lote)
+        public ActionResult Edit([Bind(Include = "IdLote,IdCaixa,NumeroLote,NomeLote,PercentualLoteCheio,CodigoDeBarras")] Lote lote)
         {
             if (ModelState.IsValid)
             {
-                if (loteBusiness.ExisteRegistroMesmoNome(lote.NomeLote, lote.IdLote))
+                if (loteBusiness.ExisteRegistroMesmoNome(lote.NomeLote, lote.IdCaixa, lote.IdLote))
                 {
                     ModelState.AddModelError("", "Já existe um registro com este mesmo nome.");
                     ViewBag.IdCaixa = new SelectList(loteBusiness.ObtemTodasCaixas(), "IdCaixa", "NomeCaixa", lote.IdCaixa);

@@ -171,7 +171,7 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
-        public void LoteSalvaSemMudancaERecusaNomeRepetido()
+        public void LoteSalvaSemMudancaERecusaNomeRepetidoSoNaMesmaCaixa()
         {
             var d = new Dados();
             var controller = new LotesController();
@@ -182,6 +182,11 @@ namespace OBLEVO.Tests
             Assert.Equal("Index", Acao(controller.Edit(new Lote { IdLote = lote.IdLote, IdCaixa = idCaixa, NumeroLote = "9", NomeLote = lote.NomeLote, PercentualLoteCheio = "50" })));
             Assert.Equal("50", new LoteBusiness().ObterUm(lote.IdLote).PercentualLoteCheio);
             Assert.Equal(Duplicado, Erro(controller.Create(new Lote { IdCaixa = idCaixa, NumeroLote = "10", NomeLote = lote.NomeLote })));
+
+            // Fast entry names the first lot of every box "1"; this box's "1" saves unchanged.
+            var rapido = new LoteBusiness().ObterUm(d.NovoLote());
+            Assert.Equal("Index", Acao(new LotesController().Edit(new Lote { IdLote = rapido.IdLote, IdCaixa = rapido.IdCaixa, NumeroLote = "1", NomeLote = "1" })));
+            Assert.Equal(Duplicado, Erro(new LotesController().Create(new Lote { IdCaixa = rapido.IdCaixa, NumeroLote = "2", NomeLote = "1" })));
         }
 
         [Fact]

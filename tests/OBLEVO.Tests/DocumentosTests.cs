@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Net;
+using System.Web.Mvc;
 using OBLEVO.Data.Business;
 using OBLEVO.Data.Business.Specs;
 using OBLEVO.Data.DataContext;
@@ -45,6 +47,27 @@ namespace OBLEVO.Tests
 
             new DocumentoBusiness().ExcluirDocumento(segundo);
             Assert.Equal(new[] { primeiro }, new DocumentoBusiness().ObterListaDocumentosPorLote(idLote).Select(d => d.IdDocumento));
+        }
+
+        [Fact]
+        public void ValoresDosDescritoresComVirgulaEAcentoSaoLidosInteiros()
+        {
+            var dados = new Dados();
+            var id = dados.NovoDocumento(dados.NovoLote(), "Certidão", "a & b");
+            var descricao = WebUtility.HtmlDecode(new DocumentoBusiness().ObterUm(id).DescricaoDocumento);
+            Assert.Contains("<B>CERTIDÃO</B>", descricao);
+            Assert.Contains("<B>A & B</B>", descricao);
+
+            // Documentos/Edit posts one name and one value for each descriptor.
+            var form = new FormCollection();
+            form.Add("item.Descritor.NomeDescritor", dados.Nome.NomeDescritor);
+            form.Add("item.ValorCampo", "Rua A, 10");
+            form.Add("item.Descritor.NomeDescritor", dados.Assunto.NomeDescritor);
+            form.Add("item.ValorCampo", "lote 8");
+            new DocumentosController().Edit(new DocumentoBusiness().ObterUm(id), form);
+            var valores = new CampoDocumentoBusiness().ObtemTodosComIncludeDoDescritor(id).ToDictionary(c => c.IdDescritor, c => c.ValorCampo);
+            Assert.Equal("Rua A, 10", valores[dados.Nome.IdDescritor]);
+            Assert.Equal("lote 8", valores[dados.Assunto.IdDescritor]);
         }
 
         [Fact]
