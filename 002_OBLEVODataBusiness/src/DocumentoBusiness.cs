@@ -960,12 +960,7 @@ namespace OBLEVO.Data.Business
             var result = db.Documento.SqlQuery(Query, parametros.ToArray()).ToList();
 
             //Analisando o Usuario dependendo do perfil
-            if (!string.IsNullOrEmpty(IdUsuario))
-            {
-                List<int> listaSetores = new UsuarioBusiness().ObterUmComIncludes(IdUsuario).UsuarioSetor.Select(setores => setores.IdSetor).ToList();
-                if (listaSetores.Count > 0)
-                    result = result.Where(p => listaSetores.Contains((int)p.IdSetor)).ToList();
-            }
+            result = DosSetoresDoUsuario(result, IdUsuario);
 
             var list = PreencherDocumentoDTO(result);
             return list;
@@ -1080,14 +1075,7 @@ namespace OBLEVO.Data.Business
             var lstDocumentos = querylote.ToList();
 
             //Analisando o Usuario dependendo do perfil
-            if (!string.IsNullOrEmpty(IdUsuario))
-            {
-                UsuarioBusiness ub = new UsuarioBusiness();
-                Usuario usuario = ub.ObterUmComIncludes(IdUsuario);
-                List<int> listaSetores = usuario.UsuarioSetor.Select(setores => setores.IdSetor).ToList();
-                if (listaSetores.Count > 0)
-                    lstDocumentos = lstDocumentos.Where(p => listaSetores.Contains((int)p.IdSetor)).ToList();
-            }
+            lstDocumentos = DosSetoresDoUsuario(lstDocumentos, IdUsuario);
 
             var result = new List<Documento>();
             //Faz a pesquisa
@@ -1098,6 +1086,21 @@ namespace OBLEVO.Data.Business
             return list;
         }
 
+
+        /// <summary>
+        /// With a user id, keeps the documents of that user's sectors; a user with no sectors, or
+        /// no user, keeps them all.
+        /// </summary>
+        private static List<Documento> DosSetoresDoUsuario(List<Documento> documentos, string IdUsuario)
+        {
+            if (string.IsNullOrEmpty(IdUsuario))
+                return documentos;
+            Usuario usuario = new UsuarioBusiness().ObterUmComIncludes(IdUsuario);
+            List<int> listaSetores = usuario.UsuarioSetor.Select(setores => setores.IdSetor).ToList();
+            if (listaSetores.Count > 0)
+                return documentos.Where(p => listaSetores.Contains((int)p.IdSetor)).ToList();
+            return documentos;
+        }
 
         public List<Caixa> ObtemCaixa(int idCliente, int NumeroCaixa)
         {
@@ -1155,14 +1158,7 @@ namespace OBLEVO.Data.Business
 
 
             //Analisando o Usuario dependendo do perfil
-            if (!string.IsNullOrEmpty(IdUsuario))
-            {
-                UsuarioBusiness ub = new UsuarioBusiness();
-                Usuario usuario = ub.ObterUmComIncludes(IdUsuario);
-                List<int> listaSetores = usuario.UsuarioSetor.Select(setores => setores.IdSetor).ToList();
-                if (listaSetores.Count > 0)
-                    lstDocumentos = lstDocumentos.Where(p => listaSetores.Contains((int)p.IdSetor)).ToList();
-            }
+            lstDocumentos = DosSetoresDoUsuario(lstDocumentos, IdUsuario);
 
             var result = new List<Documento>();
             //Faz a pesquisa

@@ -313,9 +313,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 db.Entry(usuario).State = EntityState.Modified;
 
                 //Setores marcados entram, desmarcados saem
-                db.UsuarioSetor.RemoveRange(db.UsuarioSetor.Where(s => s.IdUsuario == usuario.Id && !selectedSetor.Contains(s.IdSetor)));
-                var setoresAtuais = db.UsuarioSetor.Where(s => s.IdUsuario == usuario.Id).Select(s => s.IdSetor).ToList();
-                db.UsuarioSetor.AddRange(selectedSetor.Except(setoresAtuais).Select(idSetor => new UsuarioSetor { IdUsuario = usuario.Id, IdSetor = idSetor }));
+                var setoresAtuais = db.UsuarioSetor.Where(s => s.IdUsuario == usuario.Id).ToList();
+                db.UsuarioSetor.RemoveRange(setoresAtuais.Where(s => !selectedSetor.Contains(s.IdSetor)));
+                db.UsuarioSetor.AddRange(selectedSetor.Except(setoresAtuais.Select(s => s.IdSetor)).Select(idSetor => new UsuarioSetor { IdUsuario = usuario.Id, IdSetor = idSetor }));
                 db.SaveChanges();
 
                 //Editar senha
