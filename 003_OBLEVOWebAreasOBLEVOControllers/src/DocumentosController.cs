@@ -240,8 +240,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                     var nomeDescritores = form.GetValues("item.Descritor.NomeDescritor");
                     var descritoresValores = form.GetValues("item.ValorCampo");
                     documentoBusiness.SalvarCampos(documento.IdDocumento, nomeDescritores, descritoresValores);
-                    documento.DescricaoDocumento = RetornaTodosDescritoresComValores(documento, form);
                 }
+                documento.DescricaoDocumento = RetornaTodosDescritoresComValores(documento, form);
                 documentoBusiness.Salvar(documento);
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.Documento, documento.IdDocumento, string.Empty, string.Empty, "Item editado: " + documento.DescricaoDocumento);
 

@@ -71,6 +71,37 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
+        public void EditSemDescricaoNoFormularioARefazDosDescritoresOuDeixaVazia()
+        {
+            var dados = new Dados();
+            var rapido = dados.NovoDocumento(dados.NovoLote(), "Ana", "contrato");
+            var tipo = new TipoDocumento { NomeTipoDocumento = "Sem descritores " + dados.Sufixo };
+            new TipoDocumentoBusiness().Salvar(tipo);
+            var semDescritores = new ClienteTipoDocumento { IdTipoDocumento = tipo.IdTipoDocumento, IdSetor = dados.Setor.IdSetor, PrazoCorrente = 1, PrazoIntermediario = 1,
+                DestinacaoFinal = ClienteTipoDocumento.DestinacoesFinais.Eliminar };
+            new ClienteTipoDocumentoBusiness().Salvar(semDescritores);
+            var criado = new Documento { IdCliente = dados.Cliente.IdCliente, IdSetor = dados.Setor.IdSetor, IdClienteTipoDocumento = semDescritores.IdClienteTipoDocumento,
+                IdLote = new DocumentoBusiness().ObterUm(rapido).IdLote, DataDoDocumento = new DateTime(2020, 1, 1) };
+            new DocumentosController().Create(criado, new FormCollection());
+
+            // Documentos/Edit posts no description: the bound document has none.
+            var form = new FormCollection();
+            form.Add("item.Descritor.NomeDescritor", dados.Nome.NomeDescritor);
+            form.Add("item.ValorCampo", "R&D 2");
+            form.Add("item.Descritor.NomeDescritor", dados.Assunto.NomeDescritor);
+            form.Add("item.ValorCampo", "");
+            foreach (var (id, formulario) in new[] { (rapido, form), (criado.IdDocumento, new FormCollection()) })
+            {
+                var postado = new DocumentoBusiness().ObterUm(id);
+                postado.DescricaoDocumento = null;
+                Assert.IsType<RedirectToRouteResult>(new DocumentosController().Edit(postado, formulario));
+            }
+
+            Assert.Contains("R&D 2", new DocumentoBusiness().ObterUm(rapido).DescricaoDocumento);
+            Assert.Equal("", new DocumentoBusiness().ObterUm(criado.IdDocumento).DescricaoDocumento);
+        }
+
+        [Fact]
         public void EntradaRapidaRecusaObrigatorioVazioDataFuturaECaixaCheiaEApontaLoteVazio()
         {
             var dados = new Dados();
