@@ -52,9 +52,9 @@ namespace OBLEVO.Data.Business
 
         public Caixa ObterUmPeloNumeroComIncludes(int numero)
         {
-            // NumeroCaixa is only unique per client; if two clients share a number,
-            // SingleOrDefault throws.
-            return repositorio.Query(p => p.NumeroCaixa == numero, "EstruturaFisica", "Galpao", "Cliente").SingleOrDefault();
+            // NumeroCaixa is only unique per client; if two clients share a number, the first
+            // box found is returned.
+            return repositorio.Query(p => p.NumeroCaixa == numero, "EstruturaFisica", "Galpao", "Cliente").FirstOrDefault();
         }
 
         public List<Caixa> ObtemTodosComInclude()
@@ -122,11 +122,12 @@ namespace OBLEVO.Data.Business
                 return numeracao.NumeroCaixa;
             }
 
-            // The next number is one past the client's largest box, or 1 when the client has no
-            // boxes.
+            // The next number is one past the client's largest box or the largest number other
+            // users reserved for it, or 1 when there is neither.
             var caixa = repositorio.Query(p => p.IdCliente == c.IdCliente).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
+            var reservada = repositorioSequencialCaixa.Query(p => p.IdCliente == c.IdCliente).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
             // Incrementa o número da caixa (caixa++)
-            int id = (caixa != null ? caixa.NumeroCaixa : 0) + 1;
+            int id = (int)System.Math.Max(caixa != null ? caixa.NumeroCaixa : 0, reservada != null ? reservada.NumeroCaixa : 0) + 1;
             numeracao = new NumeracaoSequencialCaixa() { LoginUsuario = loginUsuario, IdCliente = c.IdCliente, NumeroCaixa = id };
             repositorioSequencialCaixa.Save(numeracao);
 

@@ -11,8 +11,7 @@ namespace OBLEVO.Data.Business
     public class CodigoDeBarrasBusiness
     {
         /// <summary>
-        /// Digits and upper-case letters only: the codes are printed as Code 39 without the
-        /// extended set.
+        /// Digits and upper-case letters only.
         /// </summary>
         private const string Caracteres = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 

@@ -889,7 +889,7 @@ namespace OBLEVO.Data.Business
             var campoDocumento = cdb.ObtemTodosComIncludeDoDescritor(idDocumento);
             foreach (var campo in campoDocumento)
             {
-                descricao.AppendLine($@"{campo.Descritor.NomeDescritor}: <strong>{WebUtility.HtmlEncode(campo.ValorCampo)}</strong> <br>");
+                descricao.AppendLine($@"{WebUtility.HtmlEncode(campo.Descritor.NomeDescritor)}: <strong>{WebUtility.HtmlEncode(campo.ValorCampo)}</strong> <br>");
             }
             return descricao;
         }
@@ -1019,9 +1019,9 @@ namespace OBLEVO.Data.Business
                     NumeroCaixa = item.Lote.Caixa.NumeroCaixa,
                     NumeroLote = Convert.ToInt32(item.Lote.NumeroLote),
                     DescricaoTipoDocumento = item.ClienteTipoDocumento.TipoDocumento.NomeTipoDocumento,
-                    Emprestado = item.Disponivel == false ? 0 : 1,
+                    Emprestado = item.Disponivel == false ? 1 : 0,
                     EmprestadoCom = emprestadoCom,
-                    CssTelaPesquisa = emprestadoCom == "" ? "" : jaFoiMarcadoParaExpurgoBool ? "aguardandoExpurgo" : "documento-emprestado",
+                    CssTelaPesquisa = jaFoiMarcadoParaExpurgoBool ? "aguardandoExpurgo" : emprestadoCom == "" ? "" : "documento-emprestado",
                     TemAnexo = temAnexo,
                     NomeSetor = item.Setor.NomeSetor,
                     JaFoiMarcadoParaExpurgo = jaFoiMarcadoParaExpurgoBool,

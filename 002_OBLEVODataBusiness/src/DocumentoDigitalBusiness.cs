@@ -66,14 +66,13 @@ namespace OBLEVO.Data.Business
         }
 
         /// <summary>
-        /// Returns null when the document has no digital copy; the orderby is on the filtered key,
-        /// so every row ties and any match may come first.
+        /// Returns null when the document has no digital copy; with several copies, the latest one.
         /// </summary>
         public DocumentoDigital ObtemUmDeUmDocumento(int idDocumento)
         {
             var doc = (from d in db.DocumentoDigital
                        where d.IdDocumento == idDocumento
-                       orderby d.IdDocumento descending
+                       orderby d.IdDocumentoDigital descending
                        select d).FirstOrDefault();
             return doc;
            

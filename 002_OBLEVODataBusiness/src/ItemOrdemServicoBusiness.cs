@@ -44,9 +44,8 @@ namespace OBLEVO.Data.Business
         //pesquisa por um itemOrdemServico específico
         public ItemOrdemServico ObterItemComDocumento(int id, int idDocumento)
         {
-            // Filters by item id only; idDocumento plays no part in the query, so this behaves the
-            // same as ObterUm.
-            return repositorio.Query(p => p.IdItemOrdemServico == id).SingleOrDefault();
+            // Null unless the item holds that document.
+            return repositorio.Query(p => p.IdItemOrdemServico == id && p.IdDocumento == idDocumento).SingleOrDefault();
         }
 
         //exclui uma itemOrdemServico

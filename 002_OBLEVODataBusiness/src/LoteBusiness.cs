@@ -95,8 +95,7 @@ namespace OBLEVO.Data.Business
             var retorno = caixa.Lote.OrderByDescending(x => x.NumeroLote).FirstOrDefault();
 
             // The new number is one past the highest NumeroLote already in the box; a box with
-            // lots numbered 1..3 gets lot 4. If the box has no lots, retorno is null and reading
-            // its NumeroLote throws.
+            // lots numbered 1..3 gets lot 4, and a box with no lots gets lot 1.
             Lote novoLote = new Lote();
 
             novoLote.IdCaixa = caixa.IdCaixa;
@@ -104,7 +103,7 @@ namespace OBLEVO.Data.Business
             // A new lot starts at zero percent full.
             novoLote.PercentualLoteCheio = "0";
 
-            novoLote.NumeroLote = retorno.NumeroLote + 1;
+            novoLote.NumeroLote = ((retorno != null ? System.Convert.ToInt32(retorno.NumeroLote) : 0) + 1).ToString();
             // The name is set from the lot number, so a fresh lot is named after its position in
             // the box.
             novoLote.NomeLote = novoLote.NumeroLote;

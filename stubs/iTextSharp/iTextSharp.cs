@@ -1,10 +1,11 @@
 // Stand-in for iTextSharp 5 (not served here; iTextSharp.LGPLv2.Core lacks HTMLWorker and draws
-// SkiaSharp bitmaps). It holds only the members the program calls: Barcode39 draws a real Code 39
+// SkiaSharp bitmaps). It holds only the members the program calls: Barcode128 draws a real Code 128
 // bar code into a System.Drawing image; Document, StyleSheet, HTMLWorker and BaseFont carry no
 // PDF logic, since the program only opens and closes them.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
-using System.Text;
+using System.Linq;
 
 namespace iTextSharp.text
 {
@@ -52,28 +53,25 @@ namespace iTextSharp.text.pdf
         }
     }
 
-    /// <summary>Code 39: each character is five bars and four spaces, three of the nine wide.</summary>
-    public class Barcode39
+    /// <summary>Code 128 in code set B (ASCII 32 to 127): each symbol is three bars and three spaces over eleven modules.</summary>
+    public class Barcode128
     {
-        private const string Chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%*";
+        // Bar and space widths in modules of each symbol value: 0 to 102 data, 103 to 105 start A, B and C, 106 stop.
+        private static readonly string[] Patterns = (
+            "212222 222122 222221 121223 121322 131222 122213 122312 132212 221213 221312 231212 112232 122132 122231 113222 " +
+            "123122 123221 223211 221132 221231 213212 223112 312131 311222 321122 321221 312212 322112 322211 212123 212321 " +
+            "232121 111323 131123 131321 112313 132113 132311 211313 231113 231311 112133 112331 132131 113123 113321 133121 " +
+            "313121 211331 231131 213113 213311 213131 311123 311321 331121 312113 312311 332111 314111 221411 431111 111224 " +
+            "111422 121124 121421 141122 141221 112214 112412 122114 122411 142112 142211 241211 221114 413111 241112 134111 " +
+            "111242 121142 121241 114212 124112 124211 411212 421112 421211 212141 214121 412121 111143 111341 131141 114113 " +
+            "114311 411113 411311 113141 114131 311141 411131 211412 211214 211232 2331112").Split(' ');
 
-        // One pattern a character of Chars, element by element from the first bar: 1 is wide.
-        private static readonly string[] Patterns =
-        {
-            "000110100", "100100001", "001100001", "101100000", "000110001", "100110000", "001110000", "000100101",
-            "100100100", "001100100", "100001001", "001001001", "101001000", "000011001", "100011000", "001011000",
-            "000001101", "100001100", "001001100", "000011100", "100000011", "001000011", "101000010", "000010011",
-            "100010010", "001010010", "000000111", "100000110", "001000110", "000010110", "110000001", "011000001",
-            "111000000", "010010001", "110010000", "011010000", "010000101", "110000100", "011000100", "010101000",
-            "010100010", "010001010", "000101010", "010010100"
-        };
+        private const int StartB = 104, Stop = 106;
 
-        public Barcode39()
+        public Barcode128()
         {
             X = 0.8f;
-            N = 2;
             BarHeight = 24;
-            StartStopText = true;
         }
 
         public string Code { get; set; }
@@ -89,47 +87,28 @@ namespace iTextSharp.text.pdf
         public bool StartStopText { get; set; }
         public bool Extended { get; set; }
 
-        /// <summary>Mod 43 check character of the text.</summary>
-        public static char GetChecksum(string text)
+        /// <summary>Bar and space widths in modules: start B, the characters, the mod 103 check symbol and stop.</summary>
+        private int[] GetBars(string text)
         {
-            int sum = 0;
+            var values = new List<int> { StartB };
             foreach (var c in text)
-                sum += IndexOf(c);
-            return Chars[sum % 43];
-        }
-
-        private static int IndexOf(char c)
-        {
-            int index = Chars.IndexOf(c);
-            if (index < 0 || c == '*')
-                throw new ArgumentException("The character '" + c + "' is illegal in code 39.");
-            return index;
-        }
-
-        /// <summary>Bar and space widths in modules, start and stop characters included.</summary>
-        public int[] GetBarsCode39(string text)
-        {
-            string full = text + (GenerateChecksum ? GetChecksum(text).ToString() : "");
-            var widths = new StringBuilder();
-            int wide = Math.Max(2, (int)Math.Round(N));
-            foreach (var c in "*" + full + "*")
             {
-                var pattern = c == '*' ? Patterns[Chars.Length - 1] : Patterns[IndexOf(c)];
-                foreach (var element in pattern)
-                    widths.Append(element == '1' ? (char)('0' + wide) : '1');
-                widths.Append('1'); // narrow gap between characters
+                if (c < 32 || c > 127)
+                    throw new ArgumentException("The character '" + c + "' is illegal in code 128 set B.");
+                values.Add(c - 32);
             }
-            widths.Length--;
-            var result = new int[widths.Length];
-            for (int i = 0; i < result.Length; i++)
-                result[i] = widths[i] - '0';
-            return result;
+            int check = values[0];
+            for (int i = 1; i < values.Count; i++)
+                check += i * values[i];
+            values.Add(check % 103);
+            values.Add(Stop);
+            return string.Concat(values.Select(v => Patterns[v])).Select(w => w - '0').ToArray();
         }
 
         /// <summary>Draws the bars, one pixel a narrow module, with a quiet zone of ten modules on each side.</summary>
         public Image CreateDrawingImage(Color foreground, Color background)
         {
-            int[] bars = GetBarsCode39(Code);
+            int[] bars = GetBars(Code);
             const int quiet = 10;
             int width = quiet * 2;
             foreach (var w in bars)

@@ -171,6 +171,11 @@ namespace OBLEVO.Tests
 
             new DocumentoBusiness().RemoverDocumentoDigital(arquivo);
             Assert.Empty(new DocumentoDigitalBusiness().ObtemListaDeUmDocumento(id));
+
+            // With two copies, the download takes the latest.
+            foreach (var nome in new[] { "a" + arquivo, "b" + arquivo })
+                new DocumentoDigitalBusiness().Salvar(new DocumentoDigital { IdDocumento = id, Arquivo = nome, Descricao = nome, DataCriacao = DateTime.Now });
+            Assert.Equal("b" + arquivo, new DocumentoDigitalBusiness().ObtemUmDeUmDocumento(id).Arquivo);
         }
 
         [Fact]
@@ -189,6 +194,7 @@ namespace OBLEVO.Tests
                 dados.ClienteTipoDocumento.IdClienteTipoDocumento, "", vazios);
 
             Assert.Equal(new[] { ana }, achados.Select(d => d.IdDocumento));
+            Assert.Equal(0, achados.Single().Emprestado);
         }
     }
 }

@@ -22,7 +22,7 @@ using Xunit;
 namespace OBLEVO.Tests
 {
     /// <summary>
-    /// Purge, inventory and client summary reports, and the label pages with their Code 39 images.
+    /// Purge, inventory and client summary reports, and the label pages with their Code 128 images.
     /// </summary>
     public class ExpurgoRelatoriosEtiquetasTests
     {
@@ -122,7 +122,7 @@ namespace OBLEVO.Tests
             foreach (Match m in etiquetas)
             {
                 Assert.Equal(m.Groups[2].Value, caixaBusiness.ObtemDeUmClientePorNumeroCaixa(dados.Cliente.IdCliente, int.Parse(m.Groups[1].Value)).CodigoDeBarras);
-                Assert.Equal(m.Groups[2].Value, LeCode39(new Bitmap(new MemoryStream(Convert.FromBase64String(m.Groups[3].Value)))));
+                Assert.Equal(m.Groups[2].Value, LeCode128(new Bitmap(new MemoryStream(Convert.FromBase64String(m.Groups[3].Value)))));
             }
         }
 
@@ -155,42 +155,17 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
-        public void CodigoDeBarrasDesenhaOTextoEmCode39()
+        public void CodigoDeBarrasDesenhaOTextoEmCode128()
         {
-            var imagem = (Bitmap)CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).DesenharImagem(Color.Black, Color.White, "AB-12.Z9");
-            Assert.Equal("AB-12.Z9", LeCode39(imagem));
+            var imagem = (Bitmap)CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).DesenharImagem(Color.Black, Color.White, "Ab-12.z9");
+            Assert.Equal("Ab-12.z9", LeCode128(imagem));
         }
 
-        // Code 39 by the standard: bar, space, bar... of each character, 1 for a wide element.
-        private const string Simbolos = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-.*";
-        private static readonly string[] Padroes = ("000110100 100100001 001100001 101100000 000110001 100110000 001110000 000100101 100100100 001100100 " +
-            "100001001 001001001 101001000 000011001 100011000 001011000 000001101 100001100 001001100 000011100 100000011 001000011 101000010 " +
-            "000010011 100010010 001010010 000000111 100000110 001000110 000010110 110000001 011000001 111000000 010010001 110010000 011010000 " +
-            "010000101 110000100 010010100").Split(' ');
-
-        /// <summary>Reads the middle row of the image back to the text between the * start and stop characters.</summary>
-        private static string LeCode39(Bitmap imagem)
+        /// <summary>The text of the Code 128 bar code in the image, read by ZXing.</summary>
+        private static string LeCode128(Bitmap imagem)
         {
-            var larguras = new List<int>();
-            bool? escuro = null;
-            for (int x = 0; x < imagem.Width; x++)
-            {
-                bool atual = imagem.GetPixel(x, imagem.Height / 2).GetBrightness() < 0.5f;
-                if (escuro == null && !atual) continue;
-                if (atual == escuro) larguras[larguras.Count - 1]++;
-                else larguras.Add(1);
-                escuro = atual;
-            }
-            if (!escuro.Value) larguras.RemoveAt(larguras.Count - 1);
-            int estreito = larguras.Min();
-            var texto = new StringBuilder();
-            for (int i = 0; i < larguras.Count; i += 10)
-            {
-                string padrao = string.Concat(larguras.Skip(i).Take(9).Select(w => w > estreito * 1.5 ? "1" : "0"));
-                texto.Append(Simbolos[Array.IndexOf(Padroes, padrao)]);
-            }
-            Assert.Matches(@"^\*.*\*$", texto.ToString());
-            return texto.ToString().Trim('*');
+            var leitor = new ZXing.BarcodeReader { Options = { PossibleFormats = new[] { ZXing.BarcodeFormat.CODE_128 } } };
+            return leitor.Decode(imagem).Text;
         }
 
         /// <summary>Keeps what the program writes to the response.</summary>
@@ -200,6 +175,7 @@ namespace OBLEVO.Tests
             public readonly MemoryStream Bytes = new MemoryStream();
             public override string ContentType { get; set; }
             public override string Charset { get; set; }
+            public override Encoding ContentEncoding { get; set; } = Encoding.UTF8;
             public override void Clear() { }
             public override void ClearContent() { }
             public override void ClearHeaders() { }

@@ -122,6 +122,8 @@ namespace OBLEVO.Tests
         [Fact]
         public void ImpressaoDaOSClienteEInternaComCodigoDeBarrasDescritoresELocal()
         {
+            dados.Nome.NomeDescritor = "Nome <i>" + dados.Sufixo;
+            new DescritorBusiness().Salvar(dados.Nome);
             int a = dados.NovoDocumento(dados.NovoLote(), "Ana <Souza>", "X", "A" + dados.Sufixo.ToUpper());
             NaOS(a, OrdemServico.TiposOrdemServicos.Pedido);
             var os = business.ObterUmComIncludes(business.RecuperarItensOSPorUsuario(cliente.Id, OrdemServico.TiposOrdemServicos.Pedido, Status.EmEdicao).IdOrdemServico);
@@ -141,7 +143,7 @@ namespace OBLEVO.Tests
                 Assert.DoesNotContain("[%", html);
                 Assert.Equal(2, html.Split(new[] { "data:image/png;base64," }, StringSplitOptions.None).Length - 1);
                 Assert.Contains("A" + dados.Sufixo.ToUpper(), html);
-                Assert.Contains("<strong>ANA &lt;SOUZA&gt;</strong>", html);
+                Assert.Contains("Nome &lt;i&gt;" + dados.Sufixo + ": <strong>ANA &lt;SOUZA&gt;</strong>", html);
                 Assert.Contains(local, html);
                 Assert.Contains(dados.Setor.NomeSetor, html);
             }

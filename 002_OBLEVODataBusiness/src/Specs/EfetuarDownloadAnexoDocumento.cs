@@ -33,18 +33,20 @@ namespace OBLEVO.Data.Business.Specs
             var filePath = Context.Server.MapPath("~/App_Data/Documentos");
             var completeFilePath = Path.Combine(filePath, documento.Arquivo);
 
-            var fileStream = new FileStream(completeFilePath, FileMode.Open);
+            byte[] fileContent;
+            using (var fileStream = new FileStream(completeFilePath, FileMode.Open))
+            {
+                fileContent = new byte[(int)fileStream.Length];
 
-            var fileContent = new byte[(int)fileStream.Length];
+                fileStream.Read(fileContent, 0, (int)fileStream.Length);
 
-            fileStream.Read(fileContent, 0, (int)fileStream.Length);
+                Resultado = fileContent;
+                ResultadoNome = documento.Arquivo;
 
-            Resultado = fileContent;
-            ResultadoNome = documento.Arquivo;
+                RegistrarLancamentoDownloadDocumento();
 
-            RegistrarLancamentoDownloadDocumento();
-
-            fileStream.Close();
+                fileStream.Close();
+            }
 
             Response.ContentType = "application/octet-stream";
             Response.AddHeader("content-disposition", "attachment; filename=\"" + documento.Arquivo + "\"");

@@ -103,7 +103,7 @@ namespace OBLEVO.Data.Business.Specs
             Response.ClearHeaders();
 
             Response.ContentType = "application/html";
-            Response.AddHeader("Content-Disposition", string.Format("attachment;filename={0}_{1}.html; size={2}", "Etiqueta", DateTime.Now.ToString("ddMMyyyy_hhmm"), htmlParser.ToString().Length));
+            Response.AddHeader("Content-Disposition", string.Format("attachment;filename={0}_{1}.html; size={2}", "Etiqueta", DateTime.Now.ToString("ddMMyyyy_hhmm"), Response.ContentEncoding.GetByteCount(HtmlTemplateCorpo)));
 
             Response.Write(HtmlTemplateCorpo);
 

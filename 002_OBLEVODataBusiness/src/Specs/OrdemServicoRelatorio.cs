@@ -70,8 +70,7 @@ namespace OBLEVO.Data.Business.Specs
                     htmlItemOS = htmlItemOS.Replace("[%BARCODE%]", "");
                 }
                 htmlItemOS = htmlItemOS.Replace("[%SEQUENCIAL_DOCUMENTO%]", itemOrdemServico.Documento.SequencialNoLote.ToString());
-                // The full description is inserted as returned, without HtmlEncode, unlike the
-                // other item fields.
+                // The full description comes already encoded, with its own <strong> and <br> markup.
                 htmlItemOS = htmlItemOS.Replace("[%DESCRITORES_DOCUMENTO%]", business.ObterDescricaoCompletaDocumento(itemOrdemServico.IdDocumento).ToString());
                 // Both NomeLote and NumeroCaixa are HTML-encoded. The "<br>" between them is
                 // literal markup, so it must stay outside the encoding.

@@ -87,6 +87,7 @@ namespace OBLEVO.Data.Business.Specs.CodigoDeBarras
 
             if (!String.IsNullOrEmpty(texto))
             {
+                imagem.Dispose();
                 imagem = DesenharImagem(corDaFonte, corDeFundo, texto);
             }
 

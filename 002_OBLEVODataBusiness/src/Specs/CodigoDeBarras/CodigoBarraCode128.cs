@@ -25,7 +25,7 @@ namespace OBLEVO.Data.Business.Specs.CodigoDeBarras
         /// <param name="texto">Texto a ser codificado.</param>
         public override Image DesenharImagem(Color corDaFonte, Color corDeFundo, String texto)
         {
-            Barcode39 barcode = new Barcode39();
+            Barcode128 barcode = new Barcode128();
             barcode.Code = texto;
             barcode.X = 0.8f;
             barcode.InkSpreading = 0.0f;
@@ -38,7 +38,7 @@ namespace OBLEVO.Data.Business.Specs.CodigoDeBarras
             barcode.ChecksumText = false;
             barcode.StartStopText = true;
             barcode.Extended = false;
-            Image barcodeImage = barcode.CreateDrawingImage(Color.Black, Color.White);
+            Image barcodeImage = barcode.CreateDrawingImage(corDaFonte, corDeFundo);
             return barcodeImage;
         }
     }
