@@ -96,8 +96,10 @@ namespace OBLEVO.Data.Business
             OrdemServico ordemServico = this.ObterUmComIncludes(id, tipo);
             DocumentoBusiness docBusiness = new DocumentoBusiness();
 
-            // The order must exist with the given type and have a client, or reading its fields
-            // throws.
+            // Null when no order of this type has the id; the order must have a client, or reading
+            // its fields throws.
+            if (ordemServico == null)
+                return null;
             ordemServicoDTO = new OrdemServicoDTO()
             {
                 IdOrdemServico = ordemServico.IdOrdemServico,

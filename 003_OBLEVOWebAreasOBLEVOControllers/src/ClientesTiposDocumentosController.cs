@@ -176,6 +176,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             ClienteTipoDocumento clienteTipoDocumento = clienteBusiness.ObterUmComDescritores(id);
+            if (clienteTipoDocumento == null)
+            {
+                return HttpNotFound();
+            }
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item excluído: " + clienteTipoDocumento.Observacao);
             clienteBusiness.Excluir(clienteTipoDocumento);
             

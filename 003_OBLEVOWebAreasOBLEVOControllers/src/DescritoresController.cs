@@ -146,9 +146,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
-            // There is no null check here, so deleting an id that is already gone throws instead
-            // of returning 404.
             Descritor modelDescritor = descritorBusiness.ObterUm(id);
+            if (modelDescritor == null)
+            {
+                return HttpNotFound();
+            }
 
             // The deletion is recorded first because the entity is removed by the next call.
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.Descritor, modelDescritor.IdDescritor, string.Empty, string.Empty, "Item excluído: " + modelDescritor.NomeDescritor);

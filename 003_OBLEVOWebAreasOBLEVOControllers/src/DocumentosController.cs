@@ -268,6 +268,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         [HttpPost, ActionName("Delete")]
         [ValidateAntiForgeryToken]
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult DeleteConfirmed(int id)
         {
             var documento = documentoBusiness.ObterUmComIncludes(id);
@@ -436,6 +437,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
 
         [HttpPost]
+        [Authorize(Roles = "Administrador, Funcionário, Digitador")]
         public ActionResult IncluirDocumento(int idDocumento, int idLote, int idCliente, int idSetor,
             DateTime dataDoDocumento, int idClienteTipoDocumento, IDictionary<string, string> descritores)
         {
@@ -459,6 +461,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         }
 
         [HttpPost]
+        [Authorize(Roles = "Administrador, Funcionário, Digitador")]
         public ActionResult ExcluirDocumento(int idDocumento, int idLote)
         {
            
@@ -613,9 +616,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult PesquisaAvancada(int? idCliente, int? idSetor, int? idClienteTipoDocumento)
         {
             ViewData["Avancada"] = "1";
-            ViewData["ClienteAv"] = idCliente.Value;
-            ViewData["SetorAv"] = idSetor.Value;
-            ViewData["TipoDocumentoAv"] = idClienteTipoDocumento.Value;
+            ViewData["ClienteAv"] = idCliente;
+            ViewData["SetorAv"] = idSetor;
+            ViewData["TipoDocumentoAv"] = idClienteTipoDocumento;
 
             var lista = new List<Documento>();
             return Json(lista);
@@ -731,6 +734,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         /// Método que excluí o arquivo da pasta de uploads e remove da lista do carregamento dos arquivos..
         /// </summary>
         [HttpPost]
+        [Authorize(Roles = "Administrador, Funcionário")]
         public void RemoveFile(string nomeArquivo)
         {
             try

@@ -109,6 +109,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             }
 
             var documentoDigital = documentoDigitalBusiness.ObterUmComIncludes((int)id);
+            if (documentoDigital == null)
+            {
+                throw new HttpException((int)HttpStatusCode.NotFound, "Documento digital não encontrado.");
+            }
             string caminho = Server.MapPath("~/App_Data/Documentos");
             string diretorio = string.Empty;
 
@@ -172,6 +176,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             DocumentoDigital documentoDigital = documentoDigitalBusiness.ObterUmComIncludes(id);
+            if (documentoDigital == null)
+            {
+                return HttpNotFound();
+            }
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.DocumentoDigital, documentoDigital.IdDocumentoDigital, string.Empty, string.Empty, "Item excluído: " + documentoDigital.Descricao);
             documentoDigitalBusiness.Excluir(documentoDigital);
             return RedirectToAction("Index");

@@ -127,6 +127,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             var estruturaFisica = estruturaFisicaBusiness.ObterUmComIncludes(id);
+            if (estruturaFisica == null)
+            {
+                return HttpNotFound();
+            }
             // The history entry is written before Excluir so the name and id are read from the
             // structure while it still exists.
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.EstruturaFisica, estruturaFisica.IdEstruturaFisica, string.Empty, string.Empty, "Item excluído: " + estruturaFisica.NomeEstrutura);

@@ -222,12 +222,12 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
         // /OBLEVO/Etiquetas/GerarEtiquetasCaixas
         public ActionResult GerarEtiquetasCaixas(int idCliente, int idSetor, int CaixaInicial, int CaixaFinal)
         {
-            // The four parameters are never passed on; the output is the same fixed A4 sheet that
-            // ImprimirFolha produces.
-            string fileName = "TemplateEtiquetas.html";
+            // The labels of the client's existing boxes in the range, as EtiquetasCaixas prints
+            // them; missing boxes are not created.
+            string fileName = "TemplateEtiquetaCaixa.html";
             string corpo = System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", fileName)));
 
-            var gerador = new ObtemTemplateCodigoDeBarras(corpo, Response);
+            var gerador = new ObtemEtiquetasCaixas(corpo, idCliente, idSetor, CaixaInicial, CaixaFinal, false, Response);
 
             gerador.Executar();
 

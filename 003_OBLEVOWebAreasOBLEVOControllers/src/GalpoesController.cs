@@ -121,6 +121,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             Galpao galpao = galpaoBusiness.ObterUmComIncludes(id);
+            if (galpao == null)
+            {
+                return HttpNotFound();
+            }
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.Galpao, galpao.IdGalpao, string.Empty, string.Empty, "Item excluido: " + galpao.NomeGalpao);
             galpaoBusiness.Excluir(galpao);
             return RedirectToAction("Index");

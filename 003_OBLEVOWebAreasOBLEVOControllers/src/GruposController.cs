@@ -1,6 +1,7 @@
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
 using System;
+using System.Linq;
 using System.Net;
 using System.Web;
 using System.Web.Mvc;
@@ -74,6 +75,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 {
                     return RedirectToAction("Index");
                 }
+                ModelState.AddModelError("", resultado.Errors.First());
             }
 
             return View(grupo);
@@ -101,8 +103,12 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             if (ModelState.IsValid)
             {
-                RoleManager.Update(grupo);
-                return RedirectToAction("Index");
+                var resultado = RoleManager.Update(grupo);
+                if (resultado.Succeeded)
+                {
+                    return RedirectToAction("Index");
+                }
+                ModelState.AddModelError("", resultado.Errors.First());
             }
             return View(grupo);
         }

@@ -15,6 +15,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         public ActionResult Index(int id)
         {
+            if (OrdemServicoDeOutroCliente(id))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             ViewBag.IdOrdemServico = id;
 
             List<ItemOrdemServico> itens = itemOrdemServicoBusiness.ObtemTodosComInclude(id);
@@ -32,11 +36,19 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 return HttpNotFound();
             }
+            if (OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             return View(itemOrdemServico);
         }
 
         public ActionResult Create(int IdOrdemServico)
         {
+            if (OrdemServicoDeOutroCliente(IdOrdemServico))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             ViewBag.IdDocumento = new SelectList(itemOrdemServicoBusiness.ObtemTodosDocumentos(), "IdDocumento", "DescricaoDocumento");
             ViewBag.IdOrdemServico = new SelectList(itemOrdemServicoBusiness.ObtemTodasOrdensServicos(), "IdOrdemServico", "IdOrdemServico");
 
@@ -51,6 +63,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Create([Bind(Include = "IdItemOrdemServico,IdDocumento,DataDevolucao,IdOrdemServico,EntregaraNaProximaOS,ObservacaoEntrega")] ItemOrdemServico itemOrdemServico)
         {
+            if (OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             if (ModelState.IsValid)
             {
                 itemOrdemServicoBusiness.Salvar(itemOrdemServico);
@@ -77,6 +93,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 return HttpNotFound();
             }
+            if (OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             ViewBag.IdDocumento = new SelectList(itemOrdemServicoBusiness.ObtemTodosDocumentos(), "IdDocumento", "DescricaoDocumento", itemOrdemServico.IdDocumento);
             ViewBag.IdOrdemServico = new SelectList(itemOrdemServicoBusiness.ObtemTodasOrdensServicos(), "IdOrdemServico", "IdOrdemServico", itemOrdemServico.IdOrdemServico);
             return View(itemOrdemServico);
@@ -86,6 +106,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include = "IdItemOrdemServico,IdDocumento,DataDevolucao,IdOrdemServico,EntregaraNaProximaOS,ObservacaoEntrega,ProcessadaDevolucao,NumeroCaixaOrigem,NumeroLoteOrigem,NumeroCaixaDestino,NumeroLoteDestino,DetalheOsEmprestimo")] ItemOrdemServico itemOrdemServico)
         {
+            var gravado = itemOrdemServicoBusiness.ObterUm(itemOrdemServico.IdItemOrdemServico);
+            if (OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico) || (gravado != null && OrdemServicoDeOutroCliente(gravado.IdOrdemServico)))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             if (ModelState.IsValid)
             {
                 itemOrdemServicoBusiness.Salvar(itemOrdemServico);
@@ -108,6 +133,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 return HttpNotFound();
             }
+            if (OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             return View(itemOrdemServico);
         }
 
@@ -116,6 +145,14 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             var itemOrdemServico = itemOrdemServicoBusiness.ObterUmComIncludes((id));
+            if (itemOrdemServico == null)
+            {
+                return HttpNotFound();
+            }
+            if (OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ItemOrdemServico, itemOrdemServico.IdItemOrdemServico, string.Empty, string.Empty, "Item excluído: " + itemOrdemServico.IdItemOrdemServico);
             itemOrdemServicoBusiness.Excluir(itemOrdemServico);
             return RedirectToAction("Index", new { id = itemOrdemServico.IdOrdemServico });

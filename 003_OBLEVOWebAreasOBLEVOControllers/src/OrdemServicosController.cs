@@ -245,6 +245,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
+            if (OrdemServicoDeOutroCliente(id))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             OrdemServico ordemServico = ordemServicoBusiness.ObterUm(id);
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
                                               "Item excluído: " + ordemServico.NomeOrdemServico);
@@ -253,13 +257,15 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         }
 
 
-        // GET: /OBLEVO/OrdemServicos/ExcluirDocumentoDaOs
+        // POST: /OBLEVO/OrdemServicos/ExcluirDocumentoDaOs
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ExcluirDocumentoDaOs(int id, int idItemOrdemServico)
         {
             ItemOrdemServicoBusiness itemOrdemServicoBusiness = new ItemOrdemServicoBusiness();
             ItemOrdemServico itemOrdemServico = itemOrdemServicoBusiness.ObterItemComDocumento(idItemOrdemServico, id);
-            if (itemOrdemServico != null)
+            if (itemOrdemServico != null && !OrdemServicoDeOutroCliente(itemOrdemServico.IdOrdemServico))
             {
                 itemOrdemServicoBusiness.Excluir(itemOrdemServico);
             }
@@ -288,11 +294,13 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         #region Acoes
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult FinalizarOs(int id)
         {
             OrdemServico ordemServico = ordemServicoBusiness.ObterUmComIncludes(id);
             var documentoBusiness = new DocumentoBusiness();
-            if (ordemServico != null)
+            if (ordemServico != null && !OrdemServicoDeOutroCliente(id))
             {
                 ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.AguardandoConfirmacaoCliente;
                 foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
@@ -300,10 +308,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                     Documento documento = documentoBusiness.ObterUm(item.Documento.IdDocumento);
                     documento.Disponivel = false;
                     documentoBusiness.Salvar(documento);
-
-                    historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
-                                              "OS requisitada: " + ordemServico.NomeOrdemServico);
                 }
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
+                                          "OS requisitada: " + ordemServico.NomeOrdemServico);
                 ordemServicoBusiness.Salvar(ordemServico);
             }
             if (User.IsInRole("Administrador"))
@@ -314,11 +321,12 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult FinalizarOsAdministrador(OrdemServico ordemPreenchida)
         {
             OrdemServico ordemServico = ordemServicoBusiness.ObterUmComIncludes(ordemPreenchida.IdOrdemServico);
             var documentoBusiness = new DocumentoBusiness();
-            if (ordemServico != null)
+            if (ordemServico != null && !OrdemServicoDeOutroCliente(ordemPreenchida.IdOrdemServico))
             {
                 ordemServico.StatusOrdemServico = OrdemServico.StatusOrdemServicos.AguardandoConfirmacaoCliente;
                 foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
@@ -326,10 +334,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                     Documento documento = documentoBusiness.ObterUm(item.Documento.IdDocumento);
                     documento.Disponivel = false;
                     documentoBusiness.Salvar(documento);
-
-                    historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
-                                              "OS requisitada: " + ordemServico.NomeOrdemServico);
                 }
+                historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
+                                          "OS requisitada: " + ordemServico.NomeOrdemServico);
                 if (User.IsInRole("Administrador"))
                 {
                     if (!string.IsNullOrEmpty(ordemPreenchida.NomeOrdemServico))
@@ -347,10 +354,12 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             return RedirectToAction("IndexCliente");
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CancelarOs(int id)
         {
             OrdemServico ordemServico = ordemServicoBusiness.ObterUmComIncludes(id);
-            if (ordemServico != null)
+            if (ordemServico != null && !OrdemServicoDeOutroCliente(id))
             {
                 ordemServicoBusiness.Excluir(ordemServico);
             }
@@ -391,8 +400,14 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             return View(ordemServico);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EntregarOS(int id)
         {
+            if (OrdemServicoDeOutroCliente(id))
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+            }
             ordemServicoBusiness.EntregarOS(id);
             OrdemServico ordemServico = ordemServicoBusiness.ObterUm(id);
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, ordemServico.IdOrdemServico, String.Empty, String.Empty,
@@ -501,7 +516,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 }
                 catch (Exception)
                 {
-                    return Json("");
+                    return Json(new { ERRO = 1, MensagemRetorno = "Erro ao obter a ordem de serviço." });
                 }
             }
 
@@ -543,8 +558,13 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             /// Finalizar OS de Pedido do cliente interno
             /// </summary>
             [HttpPost]
+            [ValidateAntiForgeryToken]
             public ActionResult TerminarOrdemServico(OrdemServicoDTO os)
             {
+                if (OrdemServicoDeOutroCliente(os.IdOrdemServico))
+                {
+                    return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+                }
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, os.IdOrdemServico, String.Empty, String.Empty,
                                               "OS : " + os.NomeOrdemServico);
                 ordemServicoBusiness.FinalizarOsPedido(os);
@@ -555,8 +575,13 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             /// Cancelar OS de Pedido do cliente interno
             /// </summary>
             [HttpPost]
+            [ValidateAntiForgeryToken]
             public ActionResult CancelarOrdemServico(OrdemServicoDTO os)
             {
+                if (OrdemServicoDeOutroCliente(os.IdOrdemServico))
+                {
+                    return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+                }
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.OrdemServico, os.IdOrdemServico, String.Empty, String.Empty,
                                               "OS Cancelada : " + os.NomeOrdemServico);
                 OrdemServico ordemServico = ordemServicoBusiness.ObterUm(os.IdOrdemServico);

@@ -203,9 +203,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
-            // The POST does not check for a missing record, so an id that no longer exists fails
-            // at the next line.
             Setor modelSetor = setorBusiness.ObterUmComIncludes(id);
+            if (modelSetor == null)
+            {
+                return HttpNotFound();
+            }
 
             // The history entry is written before Excluir, while the sector's name and id can
             // still be read.

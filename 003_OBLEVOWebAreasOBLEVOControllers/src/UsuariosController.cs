@@ -127,14 +127,19 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
             if (usuarioBase != null && usuario.Senha != null)
             {
-                UserManager.ChangePassword(usuario.Id, usuario.SenhaAtual, usuario.Senha);
-                return RedirectToAction("Index", "Home", new { id = "" });
+                var resultado = UserManager.ChangePassword(usuario.Id, usuario.SenhaAtual, usuario.Senha);
+                if (resultado.Succeeded)
+                {
+                    return RedirectToAction("Index", "Home", new { id = "" });
+                }
+                ModelState.AddModelError("", resultado.Errors.First());
             }
 
             return View(usuario);
         }
 
         // GET: /Users/Create
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult Create()
         {
             ViewBag.IdCliente = new SelectList(setorBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
@@ -147,6 +152,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         // POST: /Users/Create
         [HttpPost]
         [ValidateAntiForgeryToken]
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult Create(Usuario usuario, params string[] selectedRoles)
         {
             selectedRoles = selectedRoles ?? new string[0];
@@ -184,7 +190,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 {
                     if (selectedRoles != null)
                     {
-                        AddUserToRoles(usuario.Id, selectedRoles);
+                        adminresult = AddUserToRoles(usuario.Id, selectedRoles);
 
                         if (!adminresult.Succeeded)
                         {
@@ -221,6 +227,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         }
 
         // Used in Create ActionMethod to Add Roles to User
+        [NonAction]
         public virtual IdentityResult AddUserToRoles(string userId, IList<string> roles)
         {
             var user = UserManager.FindById(userId);
@@ -240,6 +247,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         
         // EDIT
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult Edit(string id)
         {
             if (id == null)
@@ -290,6 +298,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult Edit(Usuario usuario, int[] selectedSetor, params string[] selectedRole)
         {
             selectedRole = selectedRole ?? new string[0];
@@ -346,6 +355,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
 
       
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult Delete(string id)
         {
             if (id == null)
@@ -362,14 +372,19 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         
         [HttpPost, ActionName("Delete")]
         [ValidateAntiForgeryToken]
+        [Authorize(Roles = "Administrador, Funcionário")]
         public ActionResult DeleteConfirmed(string id)
         {
             Usuario usuario = db.Users.Find(id);
+            if (usuario == null)
+            {
+                return HttpNotFound();
+            }
             var userRoles = UserManager.GetRoles(id);
 
             foreach (var role in userRoles)
             {
-                UserManager.RemoveFromRoleAsync(id, role);
+                UserManager.RemoveFromRole(id, role);
             }
 
             db.Users.Remove(usuario);

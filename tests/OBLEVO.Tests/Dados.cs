@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Reflection;
+using System.Security.Claims;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
 using OBLEVO.Data.DataContext;
@@ -82,6 +87,32 @@ namespace OBLEVO.Tests
                 new UsuariosController().Edit(db.Users.AsNoTracking().Single(u => u.Id == usuario.Id), new[] { Setor.IdSetor }, role);
                 return usuario;
             }
+        }
+
+        /// <summary>
+        /// The controller as a request of this signed-in user, with this role, reaches it.
+        /// </summary>
+        public static T Como<T>(T controller, Usuario usuario, string role) where T : Controller
+        {
+            var identidade = new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, usuario.Id), new Claim(ClaimTypes.Name, usuario.UserName),
+                new Claim(ClaimTypes.Role, role) }, "Forms");
+            var http = new HttpContextWrapper(new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(null)) { User = new ClaimsPrincipal(identidade) });
+            controller.ControllerContext = new ControllerContext(http, new RouteData(), controller);
+            return controller;
+        }
+
+        /// <summary>
+        /// Whether the authorization filters that MVC runs before this action (the method of this
+        /// name that takes these parameter types) let a user with this role in.
+        /// </summary>
+        public static bool Autorizado(Controller controller, string role, string acao, params Type[] parametros)
+        {
+            var metodo = controller.GetType().GetMethod(acao, parametros);
+            var descritor = new ReflectedActionDescriptor(metodo, acao, new ReflectedControllerDescriptor(controller.GetType()));
+            var contexto = new AuthorizationContext(Como(controller, new Usuario { Id = "x", UserName = "x" }, role).ControllerContext, descritor);
+            foreach (var filtro in FilterProviders.Providers.GetFilters(contexto, descritor).Select(f => f.Instance).OfType<AuthorizeAttribute>())
+                filtro.OnAuthorization(contexto);
+            return contexto.Result == null && metodo.GetCustomAttribute<NonActionAttribute>() == null;
         }
 
         /// <summary>

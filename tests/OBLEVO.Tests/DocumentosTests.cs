@@ -150,6 +150,22 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
+        public void SoAEquipeExcluiDocumentosEAnexosEOClienteNaoLancaNemApaga()
+        {
+            var controller = new DocumentosController();
+            var inclusao = new[] { typeof(int), typeof(int), typeof(int), typeof(int), typeof(DateTime), typeof(int), typeof(IDictionary<string, string>) };
+            foreach (var role in new[] { "Administrador", "Funcionário" })
+                Assert.True(Dados.Autorizado(controller, role, "DeleteConfirmed", typeof(int)) && Dados.Autorizado(controller, role, "RemoveFile", typeof(string)));
+            Assert.False(Dados.Autorizado(controller, "Digitador", "DeleteConfirmed", typeof(int)) || Dados.Autorizado(controller, "Digitador", "RemoveFile", typeof(string)));
+            Assert.True(Dados.Autorizado(controller, "Digitador", "ExcluirDocumento", typeof(int), typeof(int)) && Dados.Autorizado(controller, "Digitador", "IncluirDocumento", inclusao));
+
+            foreach (var (acao, parametros) in new[] { ("DeleteConfirmed", new[] { typeof(int) }), ("ExcluirDocumento", new[] { typeof(int), typeof(int) }),
+                ("IncluirDocumento", inclusao), ("RemoveFile", new[] { typeof(string) }) })
+                Assert.False(Dados.Autorizado(controller, "Cliente", acao, parametros), acao);
+            Assert.True(Dados.Autorizado(controller, "Cliente", "Details", typeof(int?)));
+        }
+
+        [Fact]
         public void DocumentoQueNuncaSaiuNaoTemQuemOTenha()
         {
             var dados = new Dados();

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.Routing;
 using DocumentFormat.OpenXml.Packaging;
 using Row = DocumentFormat.OpenXml.Spreadsheet.Row;
 using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
@@ -127,6 +128,22 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
+        public void EtiquetasDeUmIntervaloSaoAsDasCaixasDoClienteNele()
+        {
+            var dados = new Dados();
+            dados.NovoLote();
+            dados.NovoLote();
+            var resposta = new Resposta();
+            var controller = new EtiquetasController();
+            controller.ControllerContext = new ControllerContext(new Contexto(resposta), new RouteData(), controller);
+
+            controller.GerarEtiquetasCaixas(dados.Cliente.IdCliente, dados.Setor.IdSetor, 2, 3);
+
+            Assert.Equal(new[] { "Caixa 2" }, Regex.Matches(resposta.Texto.ToString(), @"Caixa \d+").Cast<Match>().Select(m => m.Value));
+            Assert.Contains(dados.Cliente.NomeCliente, resposta.Texto.ToString());
+        }
+
+        [Fact]
         public void EtiquetasDeLoteUmaPorLoteDasCaixasExistentes()
         {
             var dados = new Dados();
@@ -166,6 +183,23 @@ namespace OBLEVO.Tests
         {
             var leitor = new ZXing.BarcodeReader { Options = { PossibleFormats = new[] { ZXing.BarcodeFormat.CODE_128 } } };
             return leitor.Decode(imagem).Text;
+        }
+
+        /// <summary>A request whose files are the web root's and whose response is kept.</summary>
+        private class Contexto : HttpContextBase
+        {
+            private readonly HttpResponseBase resposta;
+            public Contexto(HttpResponseBase resposta) { this.resposta = resposta; }
+            public override HttpResponseBase Response { get { return resposta; } }
+            public override HttpServerUtilityBase Server { get { return new Servidor(); } }
+        }
+
+        private class Servidor : HttpServerUtilityBase
+        {
+            public override string MapPath(string path)
+            {
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../003_OBLEVOWebAreasOBLEVOControllers/", path.TrimStart('~', '/'));
+            }
         }
 
         /// <summary>Keeps what the program writes to the response.</summary>

@@ -46,7 +46,7 @@ namespace OBLEVO.Tests
             var os = business.RecuperarItensOSPorUsuario(cliente.Id, tipo, status);
             os.ObservacaoOrdemServico = "obs " + dados.Sufixo;
             os.ListaItens.ForEach(i => i.ObservacaoEntrega = "item " + i.IdDocumento);
-            new OrdemServicosController().TerminarOrdemServico(os);
+            Dados.Como(new OrdemServicosController(), cliente, "Cliente").TerminarOrdemServico(os);
             return os;
         }
 
@@ -173,13 +173,25 @@ namespace OBLEVO.Tests
         }
 
         [Fact]
-        public void CancelarOSComItensApagaOSEItens()
+        public void ClienteRemoveItemECancelaASuaOSEONaoDeOutroCliente()
         {
             NaOS(dados.NovoDocumento(lote, "A", "X"), OrdemServico.TiposOrdemServicos.Pedido);
             NaOS(dados.NovoDocumento(lote, "B", "Y"), OrdemServico.TiposOrdemServicos.Pedido);
+            NaOS(dados.NovoDocumento(lote, "C", "Z"), OrdemServico.TiposOrdemServicos.Pedido);
             var id = business.RecuperarItensOSPorUsuario(cliente.Id, OrdemServico.TiposOrdemServicos.Pedido, Status.EmEdicao).IdOrdemServico;
+            var item = Os(id).ItemOrdemServico.First();
 
-            new OrdemServicosController().CancelarOrdemServico(new OrdemServicoDTO { IdOrdemServico = id });
+            var outro = new Dados().NovoUsuario("Cliente");
+            Assert.Equal(403, ((HttpStatusCodeResult)Dados.Como(new OrdemServicosController(), outro, "Cliente").CancelarOrdemServico(new OrdemServicoDTO { IdOrdemServico = id })).StatusCode);
+            Dados.Como(new OrdemServicosController(), outro, "Cliente").CancelarOs(id);
+            Dados.Como(new OrdemServicosController(), outro, "Cliente").ExcluirDocumentoDaOs(item.IdDocumento, item.IdItemOrdemServico);
+            Assert.Equal(403, ((HttpStatusCodeResult)Dados.Como(new ItemOrdemServicosController(), outro, "Cliente").DeleteConfirmed(item.IdItemOrdemServico)).StatusCode);
+            Assert.Equal(403, ((HttpStatusCodeResult)Dados.Como(new ItemOrdemServicosController(), outro, "Cliente").Details(item.IdItemOrdemServico)).StatusCode);
+            Assert.Equal(3, Os(id).ItemOrdemServico.Count);
+
+            Dados.Como(new OrdemServicosController(), cliente, "Cliente").ExcluirDocumentoDaOs(item.IdDocumento, item.IdItemOrdemServico);
+            Assert.Equal(2, Os(id).ItemOrdemServico.Count);
+            Dados.Como(new OrdemServicosController(), cliente, "Cliente").CancelarOrdemServico(new OrdemServicoDTO { IdOrdemServico = id });
 
             Assert.Null(Os(id));
             Assert.Empty(new ItemOrdemServicoBusiness().ObtemTodosItemDaOS(id));

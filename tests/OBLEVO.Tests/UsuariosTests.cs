@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using Microsoft.AspNet.Identity;
@@ -67,11 +68,27 @@ namespace OBLEVO.Tests
             var usuario = Novo(dados, "troca" + dados.Sufixo, "segredo1", null, "Funcionário");
             var controller = new UsuariosController();
 
-            controller.ConfigurarUsuario(new Usuario { Id = usuario.Id, SenhaAtual = "errada", Senha = "novasenha" });
+            var recusada = (ViewResult)controller.ConfigurarUsuario(new Usuario { Id = usuario.Id, SenhaAtual = "errada", Senha = "novasenha" });
+            Assert.NotEmpty(recusada.ViewData.ModelState[""].Errors);
             Assert.Null(Entrar(usuario.UserName, "novasenha"));
 
             controller.ConfigurarUsuario(new Usuario { Id = usuario.Id, SenhaAtual = "segredo1", Senha = "novasenha" });
             Assert.NotNull(Entrar(usuario.UserName, "novasenha"));
+        }
+
+        [Fact]
+        public void SoAEquipeCriaEditaEExcluiUsuariosETodosTrocamASenha()
+        {
+            var controller = new UsuariosController();
+            var acoes = new[] { ("Create", new[] { typeof(Usuario), typeof(string[]) }), ("Edit", new[] { typeof(Usuario), typeof(int[]), typeof(string[]) }),
+                ("DeleteConfirmed", new[] { typeof(string) }), ("AddUserToRoles", new[] { typeof(string), typeof(IList<string>) }) };
+            foreach (var (acao, parametros) in acoes)
+            {
+                Assert.False(Dados.Autorizado(controller, "Cliente", acao, parametros), acao);
+                Assert.False(Dados.Autorizado(controller, "Digitador", acao, parametros), acao);
+                Assert.Equal(acao != "AddUserToRoles", Dados.Autorizado(controller, "Administrador", acao, parametros));
+            }
+            Assert.True(Dados.Autorizado(controller, "Cliente", "ConfigurarUsuario", typeof(Usuario)));
         }
 
         [Fact]

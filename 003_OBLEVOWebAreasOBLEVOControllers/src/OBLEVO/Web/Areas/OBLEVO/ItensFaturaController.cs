@@ -175,6 +175,10 @@ namespace OBLEVO.Web.Areas.OBLEVO
         public ActionResult DeleteConfirmed(int id)
         {
             ItensFatura itensFatura = db.ItensFatura.Find(id);
+            if (itensFatura == null)
+            {
+                return HttpNotFound();
+            }
 
             this.historicoBusiness.Salvar(TiposDeFuncionalidades.ItemFatura, itensFatura.IdItensFatura, string.Empty,
                                              string.Empty, "Item excluído: " + itensFatura.IdItensFatura);
