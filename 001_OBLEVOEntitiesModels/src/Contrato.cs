@@ -60,7 +60,7 @@ namespace OBLEVO.Entities.Models
         /// minutes.
         /// </summary>
         [Display(Name = "Tempo para Entrega de OS (Em Horas)")]
-        [DisplayFormat(DataFormatString = "{#0.00}", ApplyFormatInEditMode = true)]
+        [DisplayFormat(DataFormatString = "{0:#0.00}", ApplyFormatInEditMode = true)]
         [DataType(DataType.Currency, ErrorMessage = "O tempo tem que ser em Horas, sendo 3.5 , 3 hs e 30 min.")]
         public decimal? TempoEntregaOS { get; set; }
 

@@ -68,7 +68,7 @@ namespace OBLEVO.Entities.Models
             /// The Display name is what users see in dropdowns; the member name is what gets
             /// persisted.
             /// </summary>
-            [Display(Name = "Minal Gerais")]
+            [Display(Name = "Minas Gerais")]
             MinasGerais = 13,
             [Display(Name = "Pará")]
             Para = 14,

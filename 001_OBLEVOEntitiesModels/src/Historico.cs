@@ -111,7 +111,7 @@ namespace OBLEVO.Entities.Models
         public string Descricao { get; set; }
 
         /// <summary>
-        /// A string key, matching the Identity user id type, unlike HistoricoLotesDocumento.
+        /// A string key, matching the Identity user id type.
         /// </summary>
         [Display(Name = "Usuario")]
         public string IdUsuario { get; set; }

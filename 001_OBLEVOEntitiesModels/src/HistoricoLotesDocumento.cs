@@ -4,8 +4,8 @@ namespace OBLEVO.Entities.Models
     using System.ComponentModel.DataAnnotations.Schema;
     
     /// <summary>
-    /// Records a document moving into a lot and box. It has no annotations, so EF resolves the FKs
-    /// by naming convention.
+    /// Records a document moving into a lot and box. Lote, Caixa and Documento are bound to their
+    /// keys by naming convention, the user by its annotation.
     /// </summary>
     [Table("HistoricoLotesDocumento")]
     public class HistoricoLotesDocumento
@@ -21,13 +21,14 @@ namespace OBLEVO.Entities.Models
         /// </summary>
         public string DataHora { get; set; }
         /// <summary>
-        /// An int user key, while Historico and ItensFatura use string ids for Usuario.
+        /// The Identity user's string id, as in Historico and ItensFatura.
         /// </summary>
-        public int IdUsuario { get; set; }
+        public string IdUsuario { get; set; }
 
         public virtual Lote Lote { get; set; }
         public virtual Caixa Caixa { get; set; }
         public virtual Documento Documento { get; set; }
+        [ForeignKey("IdUsuario")]
         public virtual Usuario Usuario { get; set; }
     }
 }

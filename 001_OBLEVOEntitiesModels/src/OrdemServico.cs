@@ -39,7 +39,7 @@ namespace OBLEVO.Entities.Models
         /// <summary>
         /// Optional link to a parent order.
         /// </summary>
-        [ForeignKey("IdOrdemServico")]
+        [ForeignKey("IdOrdemServicoPai")]
         public virtual OrdemServico OrdemServicoPai { get; set; }
 
         [Display(Name = "Ordem de Serviço Pai")]

@@ -129,7 +129,7 @@ DO $$ BEGIN
 EXCEPTION WHEN duplicate_function OR duplicate_object THEN NULL; END $$;
 
 -- sys.* catalog views and INFORMATION_SCHEMA (written information_schema_x by the stand-in).
-DROP VIEW IF EXISTS sys.databases, sys.objects, sys.tables, sys.views, sys.schemas, sys.columns, sys.default_constraints,
+DROP VIEW IF EXISTS sys.databases, sys.objects, sys.tables, sys.views, sys.schemas, sys.columns, sys.default_constraints, sys.indexes,
   sys.information_schema_tables, sys.information_schema_columns, sys.information_schema_views;
 CREATE VIEW sys.databases AS SELECT datname::varchar AS name, oid::int AS database_id,
   'SQL_Latin1_General_CP1_CI_AS'::varchar AS collation_name, 0::smallint AS state, 0::smallint AS is_read_committed_snapshot_on
@@ -146,6 +146,10 @@ CREATE VIEW sys.columns AS SELECT a.attrelid::int AS object_id, coalesce(n.name,
   a.attnum::int AS column_id, (NOT a.attnotnull)::int::smallint AS is_nullable, (a.attidentity <> '')::int::smallint AS is_identity
   FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid LEFT JOIN sys.names n ON n.lname = a.attname
   WHERE c.relnamespace = (SELECT oid FROM pg_namespace WHERE nspname = 'dbo') AND a.attnum > 0 AND NOT a.attisdropped;
+-- Index names carry their table's name as a prefix here (see TSql.IndexName); the view takes it off.
+CREATE VIEW sys.indexes AS SELECT i.indrelid::int AS object_id, substr(c.relname::text, length(t.relname::text) + 2)::varchar COLLATE sys.ci AS name
+  FROM pg_index i JOIN pg_class c ON c.oid = i.indexrelid JOIN pg_class t ON t.oid = i.indrelid
+  WHERE t.relnamespace = (SELECT oid FROM pg_namespace WHERE nspname = 'dbo') AND left(c.relname::text, length(t.relname::text) + 1) = t.relname::text || '_';
 CREATE VIEW sys.default_constraints AS SELECT NULL::varchar AS name, 0 AS object_id, 0 AS parent_object_id, 0 AS parent_column_id WHERE false;
 CREATE VIEW sys.information_schema_tables AS SELECT t.table_catalog::varchar AS table_catalog, t.table_schema::varchar AS table_schema,
   coalesce(n.name, t.table_name::text)::varchar AS table_name, (CASE t.table_type WHEN 'VIEW' THEN 'VIEW' ELSE 'BASE TABLE' END)::varchar AS table_type
