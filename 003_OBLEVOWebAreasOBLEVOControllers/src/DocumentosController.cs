@@ -724,6 +724,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                     else
                     {
                         ModelState.AddModelError("", "Já existe um arquivo com este nome. Renomeie o arquivo ou selecione outro");
+                        Response.StatusCode = (int)HttpStatusCode.Conflict;
                     }
                 }
             }
@@ -841,6 +842,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             catch
             {
                 ModelState.AddModelError("", "Aconteceu um erro ao fazer upload da pagina. O arquivo pode estar corrompido ou pode ser de um formato invalido.");
+                Response.StatusCode = (int)HttpStatusCode.InternalServerError;
             }
             return Content("");
         }
