@@ -11,7 +11,6 @@ using System.Linq;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Security.Principal;
-using System.Threading.Tasks;
 using Microsoft.AspNet.Identity.EntityFramework;
 
 namespace Microsoft.AspNet.Identity.EntityFramework
@@ -240,11 +239,6 @@ namespace Microsoft.AspNet.Identity
             db.Set<IdentityUserRole>().Remove(row);
             db.SaveChanges();
             return IdentityResult.Success;
-        }
-
-        public Task<IdentityResult> RemoveFromRoleAsync(string userId, string role)
-        {
-            return Task.FromResult(RemoveFromRole(userId, role));
         }
 
         public IdentityResult ChangePassword(string userId, string currentPassword, string newPassword)
