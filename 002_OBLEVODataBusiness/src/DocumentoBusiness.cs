@@ -673,7 +673,7 @@ namespace OBLEVO.Data.Business
             var documentos = db.Documento
                 .Include("ClienteTipoDocumento")
                 .Include("ClienteTipoDocumento.TipoDocumento")
-                .Include("DocumentoFisico")
+                .Include("DocumentoDigital")
                 .Where(d => d.IdLote == idLote)
                 .OrderByDescending(d => d.SequencialNoLote)
                 .ToList();
@@ -687,7 +687,7 @@ namespace OBLEVO.Data.Business
                     DataDocumento = documento.DataDoDocumento.ToString("yyyy-MM-dd"),
                     SequencialDocumentoLote = documento.SequencialNoLote,
                     DescricaoTipoDocumento = documento.ClienteTipoDocumento.TipoDocumento.NomeTipoDocumento,
-                    TemAnexo = documento.DocumentoFisico.Count > 0
+                    TemAnexo = documento.DocumentoDigital.Count > 0
                 });
             }
 

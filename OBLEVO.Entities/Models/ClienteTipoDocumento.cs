@@ -48,11 +48,9 @@ namespace OBLEVO.Entities.Models
         {
             get
             {
-                int? prazoCorrente = this.PrazoCorrente;
-                int? prazoIntermediario = this.PrazoIntermediario;
                 // A lifted int? sum: 2 + 3 gives 5, but if either period is null the total is
                 // null, not the other period.
-                return (prazoCorrente + prazoIntermediario);
+                return PrazoCorrente + PrazoIntermediario;
             }
             set { }
         }

@@ -120,10 +120,7 @@ namespace OBLEVO.Entities.Models
         /// The position within the batch; uniqueness is not checked here.
         /// </summary>
         public int SequencialNoLote { get; set; }
-        /// <summary>
-        /// Despite its name, this collection holds DocumentoDigital items.
-        /// </summary>
-        public virtual ICollection<DocumentoDigital> DocumentoFisico { get; set; }
+        public virtual ICollection<DocumentoDigital> DocumentoDigital { get; set; }
         public virtual ICollection<ItemOrdemServico> ItemOrdemServico { get; set; }
         public virtual ICollection<CampoDocumento> CampoDocumento { get; set; }
         public virtual ICollection<HistoricoLotesDocumento> HistoricoLotesDocumento { get; set; }
@@ -147,7 +144,7 @@ namespace OBLEVO.Entities.Models
         /// </summary>
         public Documento()
         {
-            DocumentoFisico = new HashSet<DocumentoDigital>();
+            DocumentoDigital = new HashSet<DocumentoDigital>();
             ItemOrdemServico = new HashSet<ItemOrdemServico>();
             CampoDocumento = new HashSet<CampoDocumento>();
             HistoricoLotesDocumento = new HashSet<HistoricoLotesDocumento>();

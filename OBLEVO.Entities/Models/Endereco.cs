@@ -65,7 +65,7 @@ namespace OBLEVO.Entities.Models
             [Display(Name = "Mato Grosso do Sul")]
             MatoGrossodoSul = 12,
             /// <summary>
-            /// The Display name is what users see in dropdowns; the member name is what gets
+            /// The Display name is what users see in dropdowns; the number is what gets
             /// persisted.
             /// </summary>
             [Display(Name = "Minas Gerais")]
@@ -78,7 +78,7 @@ namespace OBLEVO.Entities.Models
             Parana = 16,
             Pernambuco = 17,
             [Display(Name = "Piauí")]
-            Piaua = 18,
+            Piaui = 18,
             [Display(Name = "Rio de Janeiro")]
             RiodeJaneiro = 19,
             [Display(Name = "Rio Grande do Norte")]
