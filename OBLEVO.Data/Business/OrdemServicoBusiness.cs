@@ -131,7 +131,6 @@ namespace OBLEVO.Data.Business
             return ordemServicoDTO;
         }
 
-        //  (Spec. - Execução OS - Devolução) - 07/01/2018 - 11:53
         public OrdemServicoDTO RecuperarItensOSPorUsuario(string idUsuario, OrdemServico.TiposOrdemServicos tipoOS, OrdemServico.StatusOrdemServicos statusInicial)
         {
             DocumentoBusiness docBusiness = new DocumentoBusiness();
@@ -149,8 +148,7 @@ namespace OBLEVO.Data.Business
             return PreencherOrdemDeServicoDTO(docBusiness, os);
         }
 
-       //  (Spec. - Execução OS - Pedido) - 06/12/2017 - 16:27
-        //  Observação 5 - 8.1.8.1- Obter itens da OS pela mantenedora (removidos statuses EmEdicao e EmEdicaoDevolucao)
+        //  Obter itens da OS pela mantenedora
         public List<OrdemServicoDTO> RecuperarItensOSPorCliente(int idMantenedora, int idCliente, int idSetor)
         {
             DocumentoBusiness docBusiness = new DocumentoBusiness();
@@ -252,8 +250,7 @@ namespace OBLEVO.Data.Business
             }
         }
 
-        //  (Spec. - Execução OS - Devolução) - 07/01/2018 - 11:44
-        //  Observação 4 - 7.1.9 - Preenche DTO
+        //  Preenche DTO
         private static OrdemServicoDTO PreencherOrdemDeServicoDTO(DocumentoBusiness docBusiness, OrdemServico os)
         {
             // A missing order yields an empty DTO instead of null, so callers can read it without
@@ -412,8 +409,7 @@ namespace OBLEVO.Data.Business
                 item.IdOrdemServico = ordemServico.IdOrdemServico;
                 item.NumeroCaixaOrigem = documento.Lote.Caixa.NumeroCaixa;
                 item.NumeroLoteOrigem = documento.Lote.NumeroLote;
-                //  (Spec. - Execução OS - Devolução) - 18/12/2017 - 11:42
-                //  Observação 2 - 7.1.10 - Alteração na criação de itens da devolução para obter a OS de pedido e colocar as informações de caixa/lote
+                //  Na criação de itens da devolução, obtém a OS de pedido para colocar as informações de caixa/lote
                 if (tipo == OrdemServico.TiposOrdemServicos.Devolucao && !documento.Disponivel)
                 {
                     var oldOS = new OrdemServicoBusiness();
@@ -505,7 +501,7 @@ namespace OBLEVO.Data.Business
         }
 
         /// <summary>
-        /// (Spec. - Execução OS - Devolução) - 07/01/2018 - 11:44 - Observação 4 - 7.1.6 - Sobrecarga para rotina que altera o status da OS
+        /// Sobrecarga para rotina que altera o status da OS
         /// </summary>
         /// <param name="idOrdemServico"></param>
         /// <param name="status"></param>
@@ -519,8 +515,7 @@ namespace OBLEVO.Data.Business
             {
                 ordemServico.StatusOrdemServico = status;
 
-                //  (Spec. - Execução OS - Devolução) - 07/01/2018 - 11:47
-                //  Observação 4 - 7.1.6.3 - Libera o documento se a OS estiver no status de DevolvidoParaMantenedora
+                //  Libera o documento se a OS estiver no status de DevolvidoParaMantenedora
                 if (status == OrdemServico.StatusOrdemServicos.DevolvidoParaMantenedora)
                 {
                     foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
@@ -552,8 +547,6 @@ namespace OBLEVO.Data.Business
             DocumentoBusiness docBusiness = new DocumentoBusiness();
             if (ordemServico != null)
             {
-                //  (Spec. - Execução OS - Devolução) - 07/01/2018 - 11:47
-                //  Observação 4 - 7.1.6.1 - Regras do processamento da OS alteradas para passar pelo fluxo correto
                 switch (ordemServico.StatusOrdemServico)
                 {
                     case OrdemServico.StatusOrdemServicos.EmEdicao:
@@ -595,7 +588,7 @@ namespace OBLEVO.Data.Business
                         break;
                 }
 
-                // 12/01/2018 - Correção para deixar o documento disponível na devolução
+                // Deixa o documento disponível na devolução
                 if (ordemServico.StatusOrdemServico == OrdemServico.StatusOrdemServicos.ProcessadaDevolucao)
                 {
                     foreach (ItemOrdemServico item in ordemServico.ItemOrdemServico)
@@ -689,7 +682,7 @@ namespace OBLEVO.Data.Business
         }
 
         /// <summary>
-        /// (Spec. - Execução OS - Devolução Painel OS - 08/01/2018 - 8.1.13) - Aba abrir Evento Processamento - 8.1.13.2.5 - Realiza a devolução dos documentos
+        /// Realiza a devolução dos documentos
         /// </summary>
         /// <param name="OrdemServico"></param>
         public void ProcessarBaixaOS(OrdemServicoDTO OrdemServico, int modoDestino, int? numeroCaixa, int? numeroLote)
@@ -772,8 +765,7 @@ namespace OBLEVO.Data.Business
             }
         }
 
-        /*  (Spec. - Execução OS - Devolução Painel OS - 08/01/2018 - 8.1.13) - Aba abrir Evento Processamento - 8.1.13.2 
-         * OS e Itens do usuario logado */
+        //  OS e Itens do usuario logado
         public List<OrdemServico> OSVoceAdministra(string idUsuario)
         {
             // Returns at most the ten newest orders this user handles, newest id first.
@@ -838,8 +830,7 @@ namespace OBLEVO.Data.Business
             return proximoStatus;
         }
 
-        //  (Spec. - Execução OS - Pedido) - 08/01/2018 - 10:32
-        //  Melhoria - 8.1.8.3.1- Grava as observações dos itens e avança o status da OS
+        //  Grava as observações dos itens e avança o status da OS
         public void FinalizarOsPedido(OrdemServicoDTO os)
         {
             OrdemServico ordemServico = this.ObterUm(os.IdOrdemServico);
