@@ -112,11 +112,11 @@ namespace OBLEVO.Data.Business
         /// call returns it. Example: largest box 41 reserves 42 and returns 0, then the next call
         /// returns 42.
         /// </summary>
-        internal long ObterProximaCaixa(Cliente c, string loginUsuario)
+        internal long ObterProximaCaixa(Cliente cliente, string loginUsuario)
         {
 
             // Verificar se tem caixa na tabela de Numeração Sequencial Caixa para este usuário e este cliente
-            var numeracao = repositorioSequencialCaixa.Query(p => p.IdCliente == c.IdCliente && p.LoginUsuario == loginUsuario).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
+            var numeracao = repositorioSequencialCaixa.Query(p => p.IdCliente == cliente.IdCliente && p.LoginUsuario == loginUsuario).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
             if (numeracao != null)
             { 
                 return numeracao.NumeroCaixa;
@@ -124,11 +124,11 @@ namespace OBLEVO.Data.Business
 
             // The next number is one past the client's largest box or the largest number other
             // users reserved for it, or 1 when there is neither.
-            var caixa = repositorio.Query(p => p.IdCliente == c.IdCliente).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
-            var reservada = repositorioSequencialCaixa.Query(p => p.IdCliente == c.IdCliente).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
+            var caixa = repositorio.Query(p => p.IdCliente == cliente.IdCliente).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
+            var reservada = repositorioSequencialCaixa.Query(p => p.IdCliente == cliente.IdCliente).OrderByDescending(o => o.NumeroCaixa).FirstOrDefault();
             // Incrementa o número da caixa (caixa++)
-            int id = (int)System.Math.Max(caixa != null ? caixa.NumeroCaixa : 0, reservada != null ? reservada.NumeroCaixa : 0) + 1;
-            numeracao = new NumeracaoSequencialCaixa() { LoginUsuario = loginUsuario, IdCliente = c.IdCliente, NumeroCaixa = id };
+            int proximoNumero = (int)System.Math.Max(caixa != null ? caixa.NumeroCaixa : 0, reservada != null ? reservada.NumeroCaixa : 0) + 1;
+            numeracao = new NumeracaoSequencialCaixa() { LoginUsuario = loginUsuario, IdCliente = cliente.IdCliente, NumeroCaixa = proximoNumero };
             repositorioSequencialCaixa.Save(numeracao);
 
             return 0;

@@ -111,16 +111,16 @@ namespace OBLEVO.Data.Business
         public List<TipoDocumento> CarregaTipoDocumentoDoSetor(int idSetor)
         {
             //As linhas abaixo destinam-se a fazer a aplicação trazer apenas os Tipos de Documentos Selecionados pelo Cliente
-            var teste2 = repositorio.Query(li => li.IdSetor == idSetor, "TipoDocumento");
+            var clienteTiposDocumento = repositorio.Query(li => li.IdSetor == idSetor, "TipoDocumento");
             // Each result is a new, untracked TipoDocumento whose IdTipoDocumento holds the
             // IdClienteTipoDocumento, not the type's own id; callers must treat it as that id.
-            var listageneric = (from li in teste2
+            var tiposDocumento = (from li in clienteTiposDocumento
                                 select new TipoDocumento
                                 {
                                     NomeTipoDocumento = li.TipoDocumento.NomeTipoDocumento,
                                     IdTipoDocumento = li.IdClienteTipoDocumento
                                 });
-            return listageneric.ToList<TipoDocumento>();
+            return tiposDocumento.ToList<TipoDocumento>();
 
         }
 

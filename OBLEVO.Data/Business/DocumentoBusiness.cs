@@ -118,8 +118,8 @@ namespace OBLEVO.Data.Business
 
         public List<Documento> ObtemTodosComInclude()
         {
-            var descritores = repositorio.GetAll("Cliente", "ClienteTipoDocumento", "ClienteTipoDocumento.TipoDocumento", "Lote", "Lote.Caixa");
-            return descritores.ToList();
+            var documentos = repositorio.GetAll("Cliente", "ClienteTipoDocumento", "ClienteTipoDocumento.TipoDocumento", "Lote", "Lote.Caixa");
+            return documentos.ToList();
         }
 
         public List<Documento> ObtemTodosComInclude(string idCliente, string idSetor, string idDescritor, string descricao)
@@ -161,9 +161,9 @@ namespace OBLEVO.Data.Business
 
         public List<Documento> ObtemTodosDoClienteComInclude(int? idCliente)
         {
-            var descritores = repositorio.Query(p => p.IdCliente == idCliente,
+            var documentos = repositorio.Query(p => p.IdCliente == idCliente,
                 "Cliente", "ClienteTipoDocumento", "Lote", "Lote.Caixa", "CampoDocumento", "Setor");
-            return descritores.ToList();
+            return documentos.ToList();
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace OBLEVO.Data.Business
             if (cliente == 0 && setor == 0)
             {
 
-                var descritoresOrdenadoSetordepois = db.Documento
+                var documentosOrdenados = db.Documento
                     .Include("Cliente")
                     .Include("ClienteTipoDocumento")
                     .Include("ClienteTipoDocumento.TipoDocumento")
@@ -206,13 +206,13 @@ namespace OBLEVO.Data.Business
                     .Include("CampoDocumento")
                     .Include("CampoDocumento.Descritor")
                     .Include("Setor").Where(d => d.Expurgado == false).OrderBy(d => d.Setor.NomeSetor).ThenBy(d => d.IdSetor).ThenBy(d => d.Lote.Caixa.NumeroCaixa);
-                return this.PreencherDocumentoDTO(descritoresOrdenadoSetordepois.ToList());
+                return this.PreencherDocumentoDTO(documentosOrdenados.ToList());
             }
 
             if (setor == 0)
             {
 
-                var descritoresOrdenadoSetordepois = db.Documento
+                var documentosOrdenados = db.Documento
                     .Include("Cliente")
                     .Include("ClienteTipoDocumento")
                     .Include("ClienteTipoDocumento.TipoDocumento")
@@ -221,11 +221,11 @@ namespace OBLEVO.Data.Business
                     .Include("CampoDocumento")
                     .Include("CampoDocumento.Descritor")
                     .Include("Setor").Where(d => d.IdCliente == cliente && d.Expurgado == false).OrderBy(d => d.Setor.NomeSetor).ThenBy(d => d.IdSetor).ThenBy(d => d.Lote.Caixa.NumeroCaixa);
-                return this.PreencherDocumentoDTO(descritoresOrdenadoSetordepois.ToList());
+                return this.PreencherDocumentoDTO(documentosOrdenados.ToList());
             }
             else
             {
-                var descritoresOrdenadoSetordepois = db.Documento
+                var documentosOrdenados = db.Documento
                  .Include("Cliente")
                  .Include("ClienteTipoDocumento")
                  .Include("ClienteTipoDocumento.TipoDocumento")
@@ -234,7 +234,7 @@ namespace OBLEVO.Data.Business
                  .Include("CampoDocumento")
                  .Include("CampoDocumento.Descritor")
                  .Include("Setor").Where(d => d.IdCliente == cliente && d.IdSetor == setor && d.Expurgado == false).OrderBy(d => d.Setor.NomeSetor).ThenBy(d => d.IdSetor).ThenBy(d => d.Lote.Caixa.NumeroCaixa);
-                return this.PreencherDocumentoDTO(descritoresOrdenadoSetordepois.ToList());
+                return this.PreencherDocumentoDTO(documentosOrdenados.ToList());
 
             }
         }
@@ -282,7 +282,7 @@ namespace OBLEVO.Data.Business
             }
 
 
-            var descritoresOrdenadoSetordepois = db.Documento
+            var documentosOrdenados = db.Documento
                     .Include("Cliente")
                     .Include("ClienteTipoDocumento")
                     .Include("ClienteTipoDocumento.TipoDocumento")
@@ -296,7 +296,7 @@ namespace OBLEVO.Data.Business
                     .ThenBy(d => d.IdSetor)
                     .ThenBy(d => d.Lote.Caixa.NumeroCaixa)
                     .ThenBy(x => x.Lote.NumeroLote);
-            return this.PreencherDocumentoDTO(descritoresOrdenadoSetordepois.ToList());
+            return this.PreencherDocumentoDTO(documentosOrdenados.ToList());
 
         }
 
@@ -365,8 +365,8 @@ namespace OBLEVO.Data.Business
         public List<Cliente> ObtemTodosClientes()
         {
             ClienteBusiness clienteBusiness = new ClienteBusiness();
-            var descritores = clienteBusiness.ObterTodos(db);
-            return descritores;
+            var clientes = clienteBusiness.ObterTodos(db);
+            return clientes;
         }
 
         public List<Cliente> ObtemTodosClientesDoUsuarioLogado(string idUsuario)
@@ -442,14 +442,14 @@ namespace OBLEVO.Data.Business
 
         public IEnumerable<Caixa> ObtemTodasCaixasDeUmCliente(Cliente cliente)
         {
-            var lb = new CaixaBusiness();
-            return lb.ObtemTodosDeUmCliente(cliente);
+            var caixaBusiness = new CaixaBusiness();
+            return caixaBusiness.ObtemTodosDeUmCliente(cliente);
         }
 
         public Caixa ObtemMaiorCaixaDoCliente(Cliente cliente)
         {
-            var lb = new CaixaBusiness();
-            return lb.MaiorDeUmCliente(cliente);
+            var caixaBusiness = new CaixaBusiness();
+            return caixaBusiness.MaiorDeUmCliente(cliente);
         }
         internal int RecuperarQuantidadeDeLotesDeUmaCaixa(Caixa item)
         {
@@ -459,8 +459,8 @@ namespace OBLEVO.Data.Business
 
         public List<Documento> ObtemTodosUltimosCadastrados()
         {
-            var descritores = repositorio.GetAll("Cliente", "ClienteTipoDocumento", "Lote");
-            var ult10 = descritores.OrderByDescending(p => p.DataCriacaoDocumento).Take(10);
+            var documentos = repositorio.GetAll("Cliente", "ClienteTipoDocumento", "Lote");
+            var ult10 = documentos.OrderByDescending(p => p.DataCriacaoDocumento).Take(10);
             return ult10.ToList();
         }
 
@@ -619,12 +619,12 @@ namespace OBLEVO.Data.Business
             //Analisando o tipo de Documento para determinar se algum descritor está sendo requerido
             var list = new ClienteTipoDocumentoDescritorBusiness().ObtemTodosComInclude(idClienteTipoDocumento, db);
 
-            foreach (var lstOriginal in list)
+            foreach (var descritorDoTipo in list)
             {
-                if (lstOriginal.Requerido)
+                if (descritorDoTipo.Requerido)
                 {
                     //Verifica se foi preenchido na tela
-                    if (string.IsNullOrEmpty(descritores[lstOriginal.IdDescritor.ToString()]))
+                    if (string.IsNullOrEmpty(descritores[descritorDoTipo.IdDescritor.ToString()]))
                     {
                         throw new Exception("Descritor Obrigatório não preenchido");
                     }
@@ -649,7 +649,7 @@ namespace OBLEVO.Data.Business
                     IdDescritor = idDescritor
                 };
             }
-            campoDocumento.ValorCampo = Valor.ToString().ToUpperInvariant();
+            campoDocumento.ValorCampo = Valor.ToUpperInvariant();
             // A field whose id is 0 or less was never saved, so it is added to the context exactly
             // once.
             if (campoDocumento.IdCampoDocumento <= 0)
@@ -971,11 +971,11 @@ namespace OBLEVO.Data.Business
         /// fields), so a list of N documents costs several queries for each one. Callers limit
         /// lists with Take(100) or top 20.
         /// </summary>
-        private List<DocumentoDTO> PreencherDocumentoDTO(List<Documento> DocumentosDescritores)
+        private List<DocumentoDTO> PreencherDocumentoDTO(List<Documento> documentos)
         {
             var list = new List<DocumentoDTO>();
 
-            foreach (var item in DocumentosDescritores)
+            foreach (var item in documentos)
             {
                 string emprestadoCom = "";
                 if (!item.Disponivel)
@@ -1041,9 +1041,9 @@ namespace OBLEVO.Data.Business
         /// Returns "" when the document has no purge request. That empty string is what callers
         /// test as "not marked for purge". Only the first request found is read.
         /// </summary>
-        private string ExisteExpurgoDocumento(int p)
+        private string ExisteExpurgoDocumento(int idDocumento)
         {
-            var expurgos = db.ExpurgoDocumento.Where(e => e.IdDocumento == p);
+            var expurgos = db.ExpurgoDocumento.Where(e => e.IdDocumento == idDocumento);
             var expurgo = expurgos.FirstOrDefault();
             if (expurgo != null)
             {
@@ -1077,9 +1077,8 @@ namespace OBLEVO.Data.Business
             //Analisando o Usuario dependendo do perfil
             lstDocumentos = DosSetoresDoUsuario(lstDocumentos, IdUsuario);
 
-            var result = new List<Documento>();
             //Faz a pesquisa
-            result = lstDocumentos.Take(100).ToList();
+            var result = lstDocumentos.Take(100).ToList();
 
             var list = this.PreencherDocumentoDTO(result);
 
@@ -1160,9 +1159,8 @@ namespace OBLEVO.Data.Business
             //Analisando o Usuario dependendo do perfil
             lstDocumentos = DosSetoresDoUsuario(lstDocumentos, IdUsuario);
 
-            var result = new List<Documento>();
             //Faz a pesquisa
-            result = lstDocumentos.Take(100).ToList();
+            var result = lstDocumentos.Take(100).ToList();
 
             var list = this.PreencherDocumentoDTO(result);
 
@@ -1208,9 +1206,7 @@ namespace OBLEVO.Data.Business
 
             var result = db.Documento.SqlQuery(Query).ToList();
 
-            var lstDocumentos = result;
-
-            var list = this.PreencherDocumentoDTO(lstDocumentos);
+            var list = this.PreencherDocumentoDTO(result);
 
             return list;
         }
@@ -1251,9 +1247,7 @@ namespace OBLEVO.Data.Business
 
             var result = db.Documento.SqlQuery(Query).ToList();
 
-            var lstDocumentos = result;
-
-            var list = this.PreencherDocumentoDTO(lstDocumentos);
+            var list = this.PreencherDocumentoDTO(result);
 
             return list;
         }

@@ -43,11 +43,11 @@ namespace OBLEVO.Data.Business
             {
                 EnderecoBusiness enderecoBusiness = new EnderecoBusiness();
 
-                var enderec = enderecoBusiness.ObterUm(entity.Endereco.IdEndereco);
+                var endereco = enderecoBusiness.ObterUm(entity.Endereco.IdEndereco);
 
                 repositorio.Delete(entity);
 
-                enderecoBusiness.Excluir(enderec);
+                enderecoBusiness.Excluir(endereco);
             }
             else
             {

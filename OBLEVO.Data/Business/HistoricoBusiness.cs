@@ -68,18 +68,18 @@ namespace OBLEVO.Data.Business
         /// Returns the newest history entry of the latest service order holding the document, or
         /// null when there is none.
         /// </summary>
-        public Historico VerificaDisponibilidadeDocumento(int id)
+        public Historico VerificaDisponibilidadeDocumento(int idDocumento)
         {
-            Historico Historico = null;
+            Historico historico = null;
             ItemOrdemServicoBusiness itemOrdemServicoBusiness = new ItemOrdemServicoBusiness();
-            var OS = itemOrdemServicoBusiness.ObtemTodosItemDaOSDocumento(id);
-            if (OS.Any())
+            var itensDoDocumento = itemOrdemServicoBusiness.ObtemTodosItemDaOSDocumento(idDocumento);
+            if (itensDoDocumento.Any())
             {
-                var os = OS.OrderByDescending(p => p.IdOrdemServico).FirstOrDefault();
-                var historicos = repositorio.Query(p => p.IdTipoFuncionalidade == Historico.TiposDeFuncionalidades.OrdemServico && p.IdRegistroHistorico == os.IdOrdemServico, "Usuario").OrderByDescending(p => p.IdHistorico);
-                Historico = historicos.FirstOrDefault();
+                var itemMaisRecente = itensDoDocumento.OrderByDescending(p => p.IdOrdemServico).FirstOrDefault();
+                var historicos = repositorio.Query(p => p.IdTipoFuncionalidade == Historico.TiposDeFuncionalidades.OrdemServico && p.IdRegistroHistorico == itemMaisRecente.IdOrdemServico, "Usuario").OrderByDescending(p => p.IdHistorico);
+                historico = historicos.FirstOrDefault();
             }
-            return Historico;
+            return historico;
 
 
         }

@@ -56,11 +56,10 @@ namespace OBLEVO.Data.Business
             return repositorio.Query(p => p.IdLote == id, "Caixa").SingleOrDefault();
         }
 
-        public Lote ObterUm(int idCliente, int numCaixa, int numLote)
+        public Lote ObterUm(int idCliente, int numCaixa, int idLote)
         {
-            // Matches numLote against IdLote, not NumeroLote, and numCaixa against
-            // Caixa.NumeroCaixa; returns null when no lot matches.
-            var lote = repositorio.Query(l => l.Caixa.IdCliente == idCliente && l.Caixa.NumeroCaixa == numCaixa && l.IdLote == numLote, new[] { "Caixa", "Caixa.Cliente" }).SingleOrDefault();
+            // Matches numCaixa against Caixa.NumeroCaixa; returns null when no lot matches.
+            var lote = repositorio.Query(l => l.Caixa.IdCliente == idCliente && l.Caixa.NumeroCaixa == numCaixa && l.IdLote == idLote, new[] { "Caixa", "Caixa.Cliente" }).SingleOrDefault();
 
             return lote;
         }
@@ -68,8 +67,8 @@ namespace OBLEVO.Data.Business
         //obtem todos os Lote com include
         public List<Lote> ObtemTodosComInclude()
         {
-            var itensOs = repositorio.GetAll("Caixa").OrderBy(p => p.Caixa.NumeroCaixa);
-            return itensOs.ToList();
+            var lotes = repositorio.GetAll("Caixa").OrderBy(p => p.Caixa.NumeroCaixa);
+            return lotes.ToList();
         }
         #endregion        
 
@@ -92,7 +91,7 @@ namespace OBLEVO.Data.Business
         public Lote CriaNovoLote(Caixa caixa, Cliente cliente, string loginUsuario)
         {
             // Caso cliente queira criar novo lote, o número do lote na caixa deverá ser incrementado 
-            var retorno = caixa.Lote.OrderByDescending(x => x.NumeroLote).FirstOrDefault();
+            var ultimoLote = caixa.Lote.OrderByDescending(x => x.NumeroLote).FirstOrDefault();
 
             // The new number is one past the highest NumeroLote already in the box; a box with
             // lots numbered 1..3 gets lot 4, and a box with no lots gets lot 1.
@@ -103,7 +102,7 @@ namespace OBLEVO.Data.Business
             // A new lot starts at zero percent full.
             novoLote.PercentualLoteCheio = "0";
 
-            novoLote.NumeroLote = ((retorno != null ? System.Convert.ToInt32(retorno.NumeroLote) : 0) + 1).ToString();
+            novoLote.NumeroLote = ((ultimoLote != null ? System.Convert.ToInt32(ultimoLote.NumeroLote) : 0) + 1).ToString();
             // The name is set from the lot number, so a fresh lot is named after its position in
             // the box.
             novoLote.NomeLote = novoLote.NumeroLote;
@@ -128,11 +127,10 @@ namespace OBLEVO.Data.Business
             return lotesVazios;
         }
 
-        public void AtualizaCodigoDeBarrasLote(int idCliente, int idCaixa, int idLote, string codigoBarras)
+        public void AtualizaCodigoDeBarrasLote(int idCliente, int numeroCaixa, int idLote, string codigoBarras)
         {
-            // idCaixa is passed as the box number and idLote as the lot id; a null result makes
-            // the next line throw.
-            Lote lote = ObterUm(idCliente, idCaixa, idLote);
+            // A null result makes the next line throw.
+            Lote lote = ObterUm(idCliente, numeroCaixa, idLote);
 
             lote.CodigoDeBarras = codigoBarras;
 

@@ -33,7 +33,7 @@ namespace OBLEVO.Data.Business
         //Metodos Básicos de acesso ao banco de dados
         #region metodos
 
-        //obtem todas as Mantenedoraes da base
+        //obtem todas as Mantenedoras da base
         public IEnumerable<Mantenedora> ObterTodos()
         {
             return repositorio.GetAll().OrderBy(p => p.NomeMantenedora);
@@ -87,8 +87,8 @@ namespace OBLEVO.Data.Business
         //obtem todos os Mantenedoraa com include
         public List<Mantenedora> ObtemTodosComInclude()
         {
-            var Mantenedoraes = repositorio.GetAll("Endereco").OrderBy(p => p.NomeMantenedora);
-            return Mantenedoraes.ToList();
+            var mantenedoras = repositorio.GetAll("Endereco").OrderBy(p => p.NomeMantenedora);
+            return mantenedoras.ToList();
         }
         #endregion
 

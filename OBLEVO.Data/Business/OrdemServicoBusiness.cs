@@ -140,8 +140,8 @@ namespace OBLEVO.Data.Business
             var query = this.db.OrdemServico.Include("ItemOrdemServico")
                                               .Include("ItemOrdemServico.Documento")
                                               .Where(o => o.SolicitanteUserId == idUsuario
-                                                    && (int)o.TipoOrdemServico == (int)tipoOS
-                                                    && (int)o.StatusOrdemServico == (int)statusInicial);
+                                                    && o.TipoOrdemServico == tipoOS
+                                                    && o.StatusOrdemServico == statusInicial);
 
             var os = query.FirstOrDefault();
 
@@ -412,11 +412,11 @@ namespace OBLEVO.Data.Business
                 //  Na criação de itens da devolução, obtém a OS de pedido para colocar as informações de caixa/lote
                 if (tipo == OrdemServico.TiposOrdemServicos.Devolucao && !documento.Disponivel)
                 {
-                    var oldOS = new OrdemServicoBusiness();
+                    var ordemServicoBusiness = new OrdemServicoBusiness();
                     // Looks for any order other than a Processada one that contains the document;
                     // the return order just created above already qualifies, so the first match
                     // may be that one rather than the loan.
-                    var osEmprestada = oldOS.ObtemOSRelacionadaADocumento(documento.IdDocumento);
+                    var osEmprestada = ordemServicoBusiness.ObtemOSRelacionadaADocumento(documento.IdDocumento);
 
                     if (null != osEmprestada)
                     {
@@ -609,11 +609,11 @@ namespace OBLEVO.Data.Business
         /// The quantity billed is the number of items in the order, so the items must be loaded
         /// before this is called.
         /// </summary>
-        private void GerarLancamentosItensComposicaoContrato(OrdemServico os, Servico.FormaDeCalculoServico Lancamento)
+        private void GerarLancamentosItensComposicaoContrato(OrdemServico os, Servico.FormaDeCalculoServico formaDeCalculo)
         {
-            FaturaBusiness _faturaBusiness = new FaturaBusiness();
+            FaturaBusiness faturaBusiness = new FaturaBusiness();
 
-            _faturaBusiness.SalvarItemComposicaoFatura(Lancamento, os.SolicitanteUserId, os.IdCliente, os.NomeOrdemServico, os.ItemOrdemServico.Count);
+            faturaBusiness.SalvarItemComposicaoFatura(formaDeCalculo, os.SolicitanteUserId, os.IdCliente, os.NomeOrdemServico, os.ItemOrdemServico.Count);
         }
 
         public int ObterQuantidadeOSNoPeriodo(int idCliente, DateTime DataInicial, DateTime DataFinal)
@@ -684,15 +684,15 @@ namespace OBLEVO.Data.Business
         /// <summary>
         /// Realiza a devolução dos documentos
         /// </summary>
-        /// <param name="OrdemServico"></param>
-        public void ProcessarBaixaOS(OrdemServicoDTO OrdemServico, int modoDestino, int? numeroCaixa, int? numeroLote)
+        /// <param name="ordemServicoDTO"></param>
+        public void ProcessarBaixaOS(OrdemServicoDTO ordemServicoDTO, int modoDestino, int? numeroCaixa, int? idLote)
         {
             // The status is compared by enum name; an order already in EntregueParaMantenedora
             // keeps its status, any other order is set to DevolvidoParaMantenedora before the
             // items are processed.
-            if (OrdemServico.StatusOrdemServico != "EntregueParaMantenedora")
+            if (ordemServicoDTO.StatusOrdemServico != "EntregueParaMantenedora")
             {
-                var os = this.ObterUm(OrdemServico.IdOrdemServico);
+                var os = this.ObterUm(ordemServicoDTO.IdOrdemServico);
                 os.StatusOrdemServico = OBLEVO.Entities.Models.OrdemServico.StatusOrdemServicos.DevolvidoParaMantenedora;
                 this.Salvar(os);
             }           
@@ -701,7 +701,7 @@ namespace OBLEVO.Data.Business
             // a return can be completed over several calls.
             var contadorDocumentoDevolvido = 0;
             // percorre os itens marcados para entregar
-            foreach (var item in OrdemServico.ListaItens)
+            foreach (var item in ordemServicoDTO.ListaItens)
             {
                 if (item.Selected)
                 {
@@ -712,7 +712,7 @@ namespace OBLEVO.Data.Business
                     itemOS.Documento.Disponivel = true;
 
                     // modoDestino 1 puts the document back in its original box and batch; any
-                    // other value uses numeroCaixa and numeroLote, which must then have values or
+                    // other value uses numeroCaixa and idLote, which must then have values or
                     // .Value throws.
                     if (modoDestino == 1)
                     {
@@ -722,9 +722,8 @@ namespace OBLEVO.Data.Business
                     else
                     {
                         itemOS.NumeroCaixaDestino = numeroCaixa.Value;
-                        // numeroLote is used as the batch key here, while the item stores that
-                        // batch's NumeroLote, so the key and the stored number can differ.
-                        var lote = new LoteBusiness().ObterUm(numeroLote.Value);
+                        // The item stores the batch's NumeroLote, not its key.
+                        var lote = new LoteBusiness().ObterUm(idLote.Value);
                         itemOS.NumeroLoteDestino = lote.NumeroLote;
                     }
 
@@ -737,11 +736,11 @@ namespace OBLEVO.Data.Business
                     // document keeps its current IdLote.
                     if (modoDestino == 2)
                     {
-                        if (!numeroLote.HasValue)
+                        if (!idLote.HasValue)
                         {
                             throw new Exception("Lote não informado");
                         }
-                        doc.IdLote = numeroLote.Value;
+                        doc.IdLote = idLote.Value;
                     }
                     doc.Disponivel = true;
                     docBusiness.Salvar(doc);
@@ -756,9 +755,9 @@ namespace OBLEVO.Data.Business
             }
 
             // Se todos os documentos da OS foram processados, Então finaliza a OS.
-            if (OrdemServico.ListaItens.Count == contadorDocumentoDevolvido)
+            if (ordemServicoDTO.ListaItens.Count == contadorDocumentoDevolvido)
             {
-                var os = this.ObterUm(OrdemServico.IdOrdemServico);
+                var os = this.ObterUm(ordemServicoDTO.IdOrdemServico);
                 os.StatusOrdemServico = OBLEVO.Entities.Models.OrdemServico.StatusOrdemServicos.ProcessadaDevolucao;
                 this.GerarLancamentosItensComposicaoContrato(os, Servico.FormaDeCalculoServico.Rearquivamentos);
                 this.Salvar(os);
@@ -778,11 +777,11 @@ namespace OBLEVO.Data.Business
         /// Every status value needs a DisplayAttribute; without one, indexing the attribute array
         /// throws.
         /// </summary>
-        private static string GetNameForStatusOS(OrdemServico.StatusOrdemServicos tipo)
+        private static string GetNameForStatusOS(OrdemServico.StatusOrdemServicos status)
         {
-            Type generic = typeof(OrdemServico.StatusOrdemServicos);
-            MemberInfo[] memInfo = generic.GetMember(tipo.ToString());
-            object[] nameAttributes = memInfo[0].GetCustomAttributes(typeof(DisplayAttribute), false);
+            Type tipoStatus = typeof(OrdemServico.StatusOrdemServicos);
+            MemberInfo[] membros = tipoStatus.GetMember(status.ToString());
+            object[] nameAttributes = membros[0].GetCustomAttributes(typeof(DisplayAttribute), false);
             string nameAttribute = ((DisplayAttribute)nameAttributes[0]).Name;
 
             return nameAttribute;
@@ -794,8 +793,8 @@ namespace OBLEVO.Data.Business
         /// </summary>
         public static OrdemServico.StatusOrdemServicos GetProximoStatus(OrdemServico.StatusOrdemServicos statusOrigem)
         {
-            // Starts at 0, so a status with no next stage returns the enum value 0.
-            OrdemServico.StatusOrdemServicos proximoStatus = 0;
+            // Starts at Nulo, so a status with no next stage returns Nulo.
+            OrdemServico.StatusOrdemServicos proximoStatus = OrdemServico.StatusOrdemServicos.Nulo;
 
             switch (statusOrigem)
             {

@@ -79,7 +79,7 @@ namespace OBLEVO.Data.Business
             // of RelatorioInventarioCliente.
             List<RelatorioInventarioCliente> lista = (List<RelatorioInventarioCliente>)ObterDadosRelatorioInventario(idMantenedora, idCliente, idSetor);
 
-            DataTable dtRelatorioInventario = ConvertToDataTable((List<RelatorioInventarioCliente>)lista);
+            DataTable dtRelatorioInventario = ConvertToDataTable(lista);
 
             // The download name actually sent is set inside ExportDataSetToExcel, which does not
             // use this filename argument.
@@ -152,15 +152,15 @@ namespace OBLEVO.Data.Business
 
                 var index = 2;
 
-                Row detailRows;
+                Row detailRow;
 
                 foreach (RelatorioInventarioCliente regInventario in lista)
                 {
                     // Strips the bold and line-break tags from the description so the cell shows
                     // plain text; a null description would throw here.
-                    detailRows = CreateContentRow(index, regInventario.NomeCliente, regInventario.NomeSetor, regInventario.NumeroLote, regInventario.NumeroCaixaCliente, regInventario.DescricaoDocumento.Replace("<B>", "").Replace("</B>", "").Replace("<BR />", ""), regInventario.DataCriacaoDocumento.ToString("dd/MM/yyyy HH:mm:ss"));
+                    detailRow = CreateContentRow(index, regInventario.NomeCliente, regInventario.NomeSetor, regInventario.NumeroLote, regInventario.NumeroCaixaCliente, regInventario.DescricaoDocumento.Replace("<B>", "").Replace("</B>", "").Replace("<BR />", ""), regInventario.DataCriacaoDocumento.ToString("dd/MM/yyyy HH:mm:ss"));
                     index++;
-                    sheetData.AppendChild(detailRows);
+                    sheetData.AppendChild(detailRow);
                 }
                 // The sheet entry must point at the worksheet part's relationship id, or the
                 // workbook opens with no visible tab.

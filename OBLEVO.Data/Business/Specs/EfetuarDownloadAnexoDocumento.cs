@@ -26,12 +26,12 @@ namespace OBLEVO.Data.Business.Specs
 
         public void Executar()
         {
-            DocumentoDigitalBusiness documentoBusiness = new DocumentoDigitalBusiness();
+            DocumentoDigitalBusiness documentoDigitalBusiness = new DocumentoDigitalBusiness();
 
-            DocumentoDigital documento = documentoBusiness.ObtemUmDeUmDocumento(IdDocumento);
+            DocumentoDigital documentoDigital = documentoDigitalBusiness.ObtemUmDeUmDocumento(IdDocumento);
 
             var filePath = Context.Server.MapPath("~/App_Data/Documentos");
-            var completeFilePath = Path.Combine(filePath, documento.Arquivo);
+            var completeFilePath = Path.Combine(filePath, documentoDigital.Arquivo);
 
             byte[] fileContent;
             using (var fileStream = new FileStream(completeFilePath, FileMode.Open))
@@ -41,7 +41,7 @@ namespace OBLEVO.Data.Business.Specs
                 fileStream.Read(fileContent, 0, (int)fileStream.Length);
 
                 Resultado = fileContent;
-                ResultadoNome = documento.Arquivo;
+                ResultadoNome = documentoDigital.Arquivo;
 
                 RegistrarLancamentoDownloadDocumento();
 
@@ -49,7 +49,7 @@ namespace OBLEVO.Data.Business.Specs
             }
 
             Response.ContentType = "application/octet-stream";
-            Response.AddHeader("content-disposition", "attachment; filename=\"" + documento.Arquivo + "\"");
+            Response.AddHeader("content-disposition", "attachment; filename=\"" + documentoDigital.Arquivo + "\"");
             Response.BinaryWrite(fileContent);
             Response.End();
             Response.Flush();

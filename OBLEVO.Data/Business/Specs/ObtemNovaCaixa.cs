@@ -20,10 +20,10 @@ namespace OBLEVO.Data.Business.Specs
 		private DocumentoBusiness repositorio { get; set; }
         private string LoginUsuario { get; set; }
         
-		public ObtemNovaCaixa(Cliente c, DocumentoBusiness r, string loginUsuario)
+		public ObtemNovaCaixa(Cliente cliente, DocumentoBusiness documentoBusiness, string loginUsuario)
 		{
-            this.Cliente = c;
-            this.repositorio = r;
+            this.Cliente = cliente;
+            this.repositorio = documentoBusiness;
             this.LoginUsuario = loginUsuario;
 		}
 
@@ -35,7 +35,7 @@ namespace OBLEVO.Data.Business.Specs
 
             // The next number is the client's highest box number plus one, so "41" gives "Caixa
             // 42"; a client with no box yet gets "Caixa 1".
-            caixaPossivel.Descricao = "Caixa " + ( (caixa == null ? 0 : Convert.ToInt32(caixa.NumeroCaixa)) + 1 );
+            caixaPossivel.Descricao = "Caixa " + ( (caixa == null ? 0 : caixa.NumeroCaixa) + 1 );
 
 			this.Retorno = caixaPossivel;
 		}		

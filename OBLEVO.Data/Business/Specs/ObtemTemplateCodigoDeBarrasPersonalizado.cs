@@ -68,11 +68,11 @@ namespace OBLEVO.Data.Business.Specs
                 {
                     // The argument 8 is passed through to ObterUmNovo; the same text is used for
                     // both the image and the printed label.
-                    string textCodBarras = codeBarBusiness.ObterUmNovo(8);
+                    string codigoBarras = codeBarBusiness.ObterUmNovo(8);
 
-                    string codigoBarras = CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).Base64String(Color.Black, Color.White, textCodBarras);
+                    string base64String = CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).Base64String(Color.Black, Color.White, codigoBarras);
 
-                    string replaceBody = string.Format("<img style='max-height:1cm; max-width: 4cm;' src=\"data:image/png;base64,{0}\" >", codigoBarras);
+                    string replaceBody = string.Format("<img style='max-height:1cm; max-width: 4cm;' src=\"data:image/png;base64,{0}\" >", base64String);
 
                     // Verifica em qual posição da linha do modelo que esse código de barra será colocado
                     string tagCodBarra = string.Format("[%Barcode{0}%]", j);
@@ -80,7 +80,7 @@ namespace OBLEVO.Data.Business.Specs
                     string tagClienteText = string.Format("[%Cliente{0}%]", j);
 
                     LinhaCorpo = LinhaCorpo.Replace(tagCodBarra, replaceBody);
-                    LinhaCorpo = LinhaCorpo.Replace(tagCodBarraText, textCodBarras);
+                    LinhaCorpo = LinhaCorpo.Replace(tagCodBarraText, codigoBarras);
                     LinhaCorpo = LinhaCorpo.Replace(tagClienteText, HttpUtility.HtmlEncode(nomeCliente));
                 }
                 body.Append(LinhaCorpo);                                                

@@ -20,10 +20,10 @@ namespace OBLEVO.Data.Business.Specs
 		private Cliente Cliente { get; set; }
 		private DocumentoBusiness repositorio { get; set; }
 		
-		public ObterListaLotesECaixasComVagasDoCliente(Cliente c, DocumentoBusiness r)
+		public ObterListaLotesECaixasComVagasDoCliente(Cliente cliente, DocumentoBusiness documentoBusiness)
 		{
-            this.Cliente = c;
-            this.repositorio = r;
+            this.Cliente = cliente;
+            this.repositorio = documentoBusiness;
 		}
 
 		public void Executar()
@@ -31,13 +31,13 @@ namespace OBLEVO.Data.Business.Specs
             List<OBLEVO.Data.Business.Models.CaixaPossivel> retorno = new List<OBLEVO.Data.Business.Models.CaixaPossivel>();
 
             IEnumerable<OBLEVO.Entities.Models.Caixa> caixas = repositorio.ObtemTodasCaixasDeUmCliente(this.Cliente);
-            foreach(OBLEVO.Entities.Models.Caixa c in caixas) {
+            foreach(OBLEVO.Entities.Models.Caixa caixa in caixas) {
 
                 // Closed boxes are left out whatever their batch count.
-                if (!c.CaixaFechada)
+                if (!caixa.CaixaFechada)
                 {
 
-                    int qtd = c.Lote.Count;
+                    int qtd = caixa.Lote.Count;
 
                     // A box is offered only while it holds fewer than 3 batches, so one with 2
                     // shows "... com 2 lotes" and one with 3 is skipped.
@@ -45,8 +45,8 @@ namespace OBLEVO.Data.Business.Specs
                     {
                         retorno.Add(new OBLEVO.Data.Business.Models.CaixaPossivel()
                         {
-                            idCaixa = c.NumeroCaixa,
-                            Descricao = c.NomeCaixa + " com " + qtd + " lotes"
+                            idCaixa = caixa.NumeroCaixa,
+                            Descricao = caixa.NomeCaixa + " com " + qtd + " lotes"
                         });
                     }
                 }

@@ -43,37 +43,37 @@ namespace OBLEVO.Data.Business.Specs
 
             string linhas = "";
             // Linhas OS Cliente
-            DocumentoBusiness db = new DocumentoBusiness();
-            foreach (ItemOrdemServico ios in OS.ItemOrdemServico) {
+            DocumentoBusiness business = new DocumentoBusiness();
+            foreach (ItemOrdemServico itemOrdemServico in OS.ItemOrdemServico) {
 
-                string l = HtmlTemplateLinha;
+                string htmlItemOS = HtmlTemplateLinha;
 
                 // codigo de barras
-                if (! string.IsNullOrEmpty(ios.Documento.CodeDeBarrasDocumento)) {
-                    string base64String = CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).Base64String(Color.Black, Color.White, ios.Documento.CodeDeBarrasDocumento);
+                if (! string.IsNullOrEmpty(itemOrdemServico.Documento.CodeDeBarrasDocumento)) {
+                    string base64String = CodigoBarra.Criar(CodigoBarra.Tipo.Barcode128).Base64String(Color.Black, Color.White, itemOrdemServico.Documento.CodeDeBarrasDocumento);
                     string replaceBody = string.Format("<img src=\"data:image/png;base64,{0}\" >", base64String);
-                    l = l.Replace("[%IMAGEM_BARCODE%]", replaceBody);
-                    l = l.Replace("[%BARCODE%]", HttpUtility.HtmlEncode(ios.Documento.CodeDeBarrasDocumento));
+                    htmlItemOS = htmlItemOS.Replace("[%IMAGEM_BARCODE%]", replaceBody);
+                    htmlItemOS = htmlItemOS.Replace("[%BARCODE%]", HttpUtility.HtmlEncode(itemOrdemServico.Documento.CodeDeBarrasDocumento));
                 }
                 else {
-                    l = l.Replace("[%IMAGEM_BARCODE%]", "");
-                    l = l.Replace("[%BARCODE%]", "");
+                    htmlItemOS = htmlItemOS.Replace("[%IMAGEM_BARCODE%]", "");
+                    htmlItemOS = htmlItemOS.Replace("[%BARCODE%]", "");
                 }
 
-                l = l.Replace("[%SEQUENCIAL_DOCUMENTO%]", ios.Documento.SequencialNoLote.ToString());
-                l = l.Replace("[%DESCRITORES_DOCUMENTO%]", db.ObterDescricaoCompletaDocumento(ios.IdDocumento).ToString());
+                htmlItemOS = htmlItemOS.Replace("[%SEQUENCIAL_DOCUMENTO%]", itemOrdemServico.Documento.SequencialNoLote.ToString());
+                htmlItemOS = htmlItemOS.Replace("[%DESCRITORES_DOCUMENTO%]", business.ObterDescricaoCompletaDocumento(itemOrdemServico.IdDocumento).ToString());
 
                 // Box and batch text are HTML-encoded; only the line break between them is kept as
                 // markup.
-                l = l.Replace("[%LOCAL_DOCUMENTO%]", "Caixa: " + HttpUtility.HtmlEncode(ios.Documento.Lote.Caixa.NumeroCaixa) + "<br>Lote: " + HttpUtility.HtmlEncode(ios.Documento.Lote.NomeLote));
-                l = l.Replace("[%OBSERVACAO_OS%]", HttpUtility.HtmlEncode(ios.ObservacaoEntrega));
+                htmlItemOS = htmlItemOS.Replace("[%LOCAL_DOCUMENTO%]", "Caixa: " + HttpUtility.HtmlEncode(itemOrdemServico.Documento.Lote.Caixa.NumeroCaixa) + "<br>Lote: " + HttpUtility.HtmlEncode(itemOrdemServico.Documento.Lote.NomeLote));
+                htmlItemOS = htmlItemOS.Replace("[%OBSERVACAO_OS%]", HttpUtility.HtmlEncode(itemOrdemServico.ObservacaoEntrega));
 
                 // Replace only acts on the first call, when the tags still exist, so the report's
                 // client and sector come from the first item's document; with no items the tags
                 // stay in the page.
-                this.AtualizaDadosCliente(ios.Documento.Cliente, ios.Documento.Setor);
+                this.AtualizaDadosCliente(itemOrdemServico.Documento.Cliente, itemOrdemServico.Documento.Setor);
 
-                linhas = linhas + l;
+                linhas = linhas + htmlItemOS;
             }
 
             // Item lines go in after the loop so tags inside them are not touched by the
