@@ -5,8 +5,8 @@ set -e
 cd "$(dirname "$0")/.."
 mkdir -p .run
 bash scripts/start-db.sh
-dotnet build -nologo -v q 003_OBLEVOWebAreasOBLEVOControllers/OBLEVO.Web.csproj
-fastcgi-mono-server4 /applications=/:"$PWD/003_OBLEVOWebAreasOBLEVOControllers/" /socket=tcp:127.0.0.1:9000 \
+dotnet build -nologo -v q OBLEVO.Web/OBLEVO.Web.csproj
+fastcgi-mono-server4 /applications=/:"$PWD/OBLEVO.Web/" /socket=tcp:127.0.0.1:9000 \
     > .run/fastcgi.log 2>&1 &
 echo $! > .run/fastcgi.pid
 nginx -p "$PWD/.run/" -c "$PWD/scripts/nginx.conf"

@@ -3,7 +3,7 @@
 set -e
 cd "$(dirname "$0")/.."
 bash scripts/start-db.sh
-dotnet build -nologo -v q 003_OBLEVOWebAreasOBLEVOControllers/OBLEVO.Web.csproj
+dotnet build -nologo -v q OBLEVO.Web/OBLEVO.Web.csproj
 dotnet build -nologo -v q tests/OBLEVO.Tests/OBLEVO.Tests.csproj
 set -o pipefail
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \

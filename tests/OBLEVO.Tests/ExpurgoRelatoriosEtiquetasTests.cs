@@ -198,7 +198,7 @@ namespace OBLEVO.Tests
         {
             public override string MapPath(string path)
             {
-                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../003_OBLEVOWebAreasOBLEVOControllers/", path.TrimStart('~', '/'));
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../OBLEVO.Web/", path.TrimStart('~', '/'));
             }
         }
 

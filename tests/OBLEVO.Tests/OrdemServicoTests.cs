@@ -131,7 +131,7 @@ namespace OBLEVO.Tests
             var local = "Caixa: " + lote.Caixa.NumeroCaixa + "<br>Lote: " + lote.NomeLote;
             Assert.NotEqual(lote.NomeLote, lote.Caixa.NumeroCaixa.ToString());
 
-            var pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../003_OBLEVOWebAreasOBLEVOControllers/Content/templates/");
+            var pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../OBLEVO.Web/Content/templates/");
             Func<string, string> modelo = nome => File.ReadAllText(pasta + nome + ".html");
             var copiaCliente = new OrdemServicoRelatorio(os, modelo("TemplateOSCliente"), modelo("TemplateLinhaOSCliente"), null);
             copiaCliente.Executar();
