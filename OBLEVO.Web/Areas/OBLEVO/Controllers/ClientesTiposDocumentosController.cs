@@ -13,7 +13,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
     [Authorize(Roles = "Administrador, Funcionário, Digitador, Cliente")]
     public class ClientesTiposDocumentosController : BaseController
     {
-        private ClienteTipoDocumentoBusiness clienteBusiness = new ClienteTipoDocumentoBusiness();
+        private ClienteTipoDocumentoBusiness clienteTipoDocumentoBusiness = new ClienteTipoDocumentoBusiness();
         private HistoricoBusiness historicoBusiness = new HistoricoBusiness();
 
         #region "Métodos do Controller"
@@ -27,11 +27,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 TempData["IdCliente"] = form["IdCliente"];
                 TempData.Keep("IdCliente");
 
-                lstClientesTemporalidades = clienteBusiness.ObtemTodosComIncludeDoCliente(Convert.ToInt32(form["IdCliente"]));
+                lstClientesTemporalidades = clienteTipoDocumentoBusiness.ObtemTodosComIncludeDoCliente(Convert.ToInt32(form["IdCliente"]));
             }
             else if (TempData["IdCliente"] != null)
             {
-                lstClientesTemporalidades = clienteBusiness.ObtemTodosComIncludeDoCliente(Convert.ToInt32(TempData["IdCliente"]));
+                lstClientesTemporalidades = clienteTipoDocumentoBusiness.ObtemTodosComIncludeDoCliente(Convert.ToInt32(TempData["IdCliente"]));
             }
             else
             {
@@ -43,11 +43,11 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
             if (TempData["IdCliente"] != null)
             {
-                ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", TempData["IdCliente"]);
+                ViewBag.IdCliente = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", TempData["IdCliente"]);
             }
             else
             {
-                ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
+                ViewBag.IdCliente = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
             }
 
             return View(lstClientesTemporalidades);
@@ -61,7 +61,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
 
-            ClienteTipoDocumento clienteTemporalidade = clienteBusiness.ObterUmComIncludes((int)id);
+            ClienteTipoDocumento clienteTemporalidade = clienteTipoDocumentoBusiness.ObterUmComIncludes((int)id);
 
             if (clienteTemporalidade == null)
             {
@@ -74,10 +74,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         // GET: OBLEVO/ClientesTiposDocumentos/Create
         public ActionResult Create()
         {
-            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
-            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes().Where(p => p.IdCliente == 0), "IdCliente", "NomeCliente");
-            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores().Where(p => p.IdSetor == 0), "IdSetor", "NomeSetor");
-            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento");
+            ViewBag.IdMantenedora = new SelectList(clienteTipoDocumentoBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdCliente = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosClientes().Where(p => p.IdCliente == 0), "IdCliente", "NomeCliente");
+            ViewBag.IdSetor = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosSetores().Where(p => p.IdSetor == 0), "IdSetor", "NomeSetor");
+            ViewBag.IdTipoDocumento = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento");
             return View();
         }
 
@@ -88,7 +88,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             if (ModelState.IsValid)
             {
-                clienteBusiness.Salvar(clienteTipoDocumento);
+                clienteTipoDocumentoBusiness.Salvar(clienteTipoDocumento);
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item criado: " + clienteTipoDocumento.Observacao);
 
                 return RedirectToAction("Edit", new { id = clienteTipoDocumento.IdClienteTipoDocumento });
@@ -100,10 +100,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 idDoCliente = Convert.ToInt32(form["IdCliente"]);
             }
 
-            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
-            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
-            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
-            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", idDoCliente);
+            ViewBag.IdMantenedora = new SelectList(clienteTipoDocumentoBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdSetor = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
+            ViewBag.IdTipoDocumento = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
+            ViewBag.IdCliente = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", idDoCliente);
             return View(clienteTipoDocumento);
         }
 
@@ -115,17 +115,17 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
 
-            ClienteTipoDocumento clienteTipoDocumento = clienteBusiness.ObterUmComIncludes((int)id);
+            ClienteTipoDocumento clienteTipoDocumento = clienteTipoDocumentoBusiness.ObterUmComIncludes((int)id);
 
             if (clienteTipoDocumento == null)
             {
                 return HttpNotFound();
             }
 
-            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
-            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
-            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
-            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", clienteTipoDocumento.Setor.IdCliente);
+            ViewBag.IdMantenedora = new SelectList(clienteTipoDocumentoBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdSetor = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
+            ViewBag.IdTipoDocumento = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
+            ViewBag.IdCliente = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", clienteTipoDocumento.Setor.IdCliente);
             ViewBag.IdDescritor = new SelectList(new DescritorBusiness().ObterTodos(), "IdDescritor", "NomeDescritor");
 
             return View(clienteTipoDocumento);
@@ -138,16 +138,16 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             if (ModelState.IsValid)
             {
-                clienteBusiness.Salvar(clienteTipoDocumento);
+                clienteTipoDocumentoBusiness.Salvar(clienteTipoDocumento);
                 historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item editado: " + clienteTipoDocumento.Observacao);
 
                 return RedirectToAction("Index");
             }
 
-            ViewBag.IdMantenedora = new SelectList(clienteBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
-            ViewBag.IdSetor = new SelectList(clienteBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
-            ViewBag.IdTipoDocumento = new SelectList(clienteBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
-            ViewBag.IdCliente = new SelectList(clienteBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
+            ViewBag.IdMantenedora = new SelectList(clienteTipoDocumentoBusiness.ObtemTodasMantenedoras(), "IdMantenedora", "NomeMantenedora");
+            ViewBag.IdSetor = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosSetores(), "IdSetor", "NomeSetor", clienteTipoDocumento.IdSetor);
+            ViewBag.IdTipoDocumento = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosTiposDocumentos(), "IdTipoDocumento", "NomeTipoDocumento", clienteTipoDocumento.IdTipoDocumento);
+            ViewBag.IdCliente = new SelectList(clienteTipoDocumentoBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
 
             return View(clienteTipoDocumento);
         }
@@ -160,7 +160,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
 
-            ClienteTipoDocumento clienteTemporalidade = clienteBusiness.ObterUmComIncludes((int)id);
+            ClienteTipoDocumento clienteTemporalidade = clienteTipoDocumentoBusiness.ObterUmComIncludes((int)id);
 
             if (clienteTemporalidade == null)
             {
@@ -175,13 +175,13 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
-            ClienteTipoDocumento clienteTipoDocumento = clienteBusiness.ObterUmComDescritores(id);
+            ClienteTipoDocumento clienteTipoDocumento = clienteTipoDocumentoBusiness.ObterUmComDescritores(id);
             if (clienteTipoDocumento == null)
             {
                 return HttpNotFound();
             }
             historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.ClienteTipoDocumento, clienteTipoDocumento.IdClienteTipoDocumento, String.Empty, String.Empty, "Item excluído: " + clienteTipoDocumento.Observacao);
-            clienteBusiness.Excluir(clienteTipoDocumento);
+            clienteTipoDocumentoBusiness.Excluir(clienteTipoDocumento);
             
             return RedirectToAction("Index");
         }
@@ -216,7 +216,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [HttpPost]
         public ActionResult CarregaListaDeSetoresDoCliente(int idCliente)
         {
-            List<Setor> lstSetores = clienteBusiness.CarregaSetores(idCliente);
+            List<Setor> lstSetores = clienteTipoDocumentoBusiness.CarregaSetores(idCliente);
             ViewData["IdCliente"] = idCliente;
             ViewData["IdSetor"] = 0;
             ViewData["IdTemporalidade"] = 0;

@@ -44,10 +44,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 }                
                 else if (TempData["IdSetor"] != null || TempData["IdCliente"] != null || TempData["IdDescritor"] != null || TempData["txtDescricao"] != null)
                 {
-                    var IdSetor = TempData["IdSetor"] == null ? (string)null : TempData["IdSetor"].ToString();
-                    var IdCliente = TempData["IdCliente"] == null ? (string)null : TempData["IdCliente"].ToString();
-                    var IdDescritor = TempData["IdDescritor"] == null ? (string)null : TempData["IdDescritor"].ToString();
-                    var txtDescricao = TempData["txtDescricao"] == null ? (string)null : TempData["txtDescricao"].ToString();
+                    var IdSetor = TempData["IdSetor"] == null ? null : TempData["IdSetor"].ToString();
+                    var IdCliente = TempData["IdCliente"] == null ? null : TempData["IdCliente"].ToString();
+                    var IdDescritor = TempData["IdDescritor"] == null ? null : TempData["IdDescritor"].ToString();
+                    var txtDescricao = TempData["txtDescricao"] == null ? null : TempData["txtDescricao"].ToString();
                     listaDocumentos = documentoBusiness.ObtemTodosDoClienteComInclude(usuario.IdCliente, IdSetor, IdCliente, IdDescritor, txtDescricao, usuario.Id);
                 }
                 else
@@ -79,10 +79,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 }
                 else if (TempData["IdSetor"] != null || TempData["IdCliente"] != null || TempData["IdDescritor"] != null || TempData["txtDescricao"] != null)
                 {
-                    var IdSetor = TempData["IdSetor"] == null ? (string)null : TempData["IdSetor"].ToString();
-                    var IdCliente = TempData["IdCliente"] == null ? (string)null : TempData["IdCliente"].ToString();
-                    var IdDescritor = TempData["IdDescritor"] == null ? (string)null : TempData["IdDescritor"].ToString();
-                    var txtDescricao = TempData["txtDescricao"] == null ? (string)null : TempData["txtDescricao"].ToString();
+                    var IdSetor = TempData["IdSetor"] == null ? null : TempData["IdSetor"].ToString();
+                    var IdCliente = TempData["IdCliente"] == null ? null : TempData["IdCliente"].ToString();
+                    var IdDescritor = TempData["IdDescritor"] == null ? null : TempData["IdDescritor"].ToString();
+                    var txtDescricao = TempData["txtDescricao"] == null ? null : TempData["txtDescricao"].ToString();
                     listaDocumentos = documentoBusiness.ObtemTodosComInclude(IdCliente, IdSetor, IdDescritor, txtDescricao);
                 }
                 else
@@ -665,9 +665,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         #endregion
         public ActionResult VerificaDisponibilidadeDocumento(int id)
         {
-            var documento = historicoBusiness.VerificaDisponibilidadeDocumento(id);
-            if (documento != null)
-                return View(documento);
+            var historico = historicoBusiness.VerificaDisponibilidadeDocumento(id);
+            if (historico != null)
+                return View(historico);
             else
                 return RedirectToAction("Index");
         }
@@ -684,9 +684,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [HttpPost]
         public ActionResult GetClientesMantenedora(int idMantenedora)
         {
-            var clienteRepositorio = new ClienteBusiness();
-            var cliente = clienteRepositorio.ObterDeUmaMantenedora(idMantenedora, User.Identity.GetUserId());
-            return Json(cliente);
+            var clienteBusiness = new ClienteBusiness();
+            var clientes = clienteBusiness.ObterDeUmaMantenedora(idMantenedora, User.Identity.GetUserId());
+            return Json(clientes);
         }
 
         #region DOCUMENTOS DIGITAIS
@@ -699,19 +699,19 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             if (Request.Files.AllKeys.Any())
             {
-                var documento = HttpContext.Request.Files["UploadFile"];
+                var arquivo = HttpContext.Request.Files["UploadFile"];
                 var path = HttpContext.Server.MapPath("~/App_Data/Documentos");
-                if (documento != null)
+                if (arquivo != null)
                 {
                     ManterArquivoClass arq = new ManterArquivoClass();
-                    var nomeArquivo = documento.FileName;
+                    var nomeArquivo = arquivo.FileName;
                     var nomeArquivoSalvar = arq.RetornaNomeDoArquivo(nomeArquivo, path);
 
                     if (!arq.VerificaSeArquivoExiste(nomeArquivoSalvar, path))
                     {
                         var caminhoSalvar = Path.Combine(path, nomeArquivoSalvar);
                         arq.RetornaPastaParaSalvar(nomeArquivoSalvar, path);
-                        documento.SaveAs(caminhoSalvar);
+                        arquivo.SaveAs(caminhoSalvar);
                         var documentoDigital = new DocumentoDigital();
                         documentoDigital.IdDocumento = id;
                         documentoDigital.Arquivo = nomeArquivoSalvar;
@@ -792,8 +792,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [HttpPost]
         public ActionResult GetListaAnexosDocumento(int idDocumento)
         {
-            var dicionario = new DocumentoDigitalBusiness();
-            var lista = dicionario.ObtemListaDeUmDocumento(idDocumento);
+            var documentoDigitalBusiness = new DocumentoDigitalBusiness();
+            var lista = documentoDigitalBusiness.ObtemListaDeUmDocumento(idDocumento);
             return Json(lista);
         }
 
@@ -808,29 +808,29 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             {
                 foreach (string file in Request.Files)
                 {
-                    var documento = Request.Files[file];
-                    if (documento.ContentLength == 0)
+                    var arquivo = Request.Files[file];
+                    if (arquivo.ContentLength == 0)
                         continue;
 
                     var path = HttpContext.Server.MapPath("~/App_Data/Documentos");
 
                     ManterArquivoClass arq = new ManterArquivoClass();
-                    var nomeArquivo = documento.FileName;
+                    var nomeArquivo = arquivo.FileName;
                     var nomeArquivoSalvar = arq.RetornaNomeDoArquivo(nomeArquivo, path);
 
                     if (!arq.VerificaSeArquivoExiste(nomeArquivoSalvar, path))
                     {
                         var caminhoSalvar = Path.Combine(path, nomeArquivoSalvar);
                         arq.RetornaPastaParaSalvar(nomeArquivoSalvar, path);
-                        documento.SaveAs(caminhoSalvar);
-                        historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.DocumentoDigital, 0, String.Empty, String.Empty, "upload do arquivo " + documento.FileName);
+                        arquivo.SaveAs(caminhoSalvar);
+                        historicoBusiness.Salvar(Historico.TiposDeFuncionalidades.DocumentoDigital, 0, String.Empty, String.Empty, "upload do arquivo " + arquivo.FileName);
 
                         var estrutura = new
                         {
                             files = new[]{
                                             new {name = nomeArquivoSalvar, 
-                                                type=documento.ContentType,
-                                                size=documento.ContentLength
+                                                type=arquivo.ContentType,
+                                                size=arquivo.ContentLength
 
                                             }}
                         };

@@ -17,8 +17,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         // GET: OBLEVO/DocumentosDigitais
         public ActionResult Index()
         {
-            var documentoDigital = documentoDigitalBusiness.ObtemTodosComInclude();
-            return View(documentoDigital);
+            var documentosDigitais = documentoDigitalBusiness.ObtemTodosComInclude();
+            return View(documentosDigitais);
         }
 
         // GET: OBLEVO/DocumentosDigitais/Details/5
@@ -114,14 +114,14 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 throw new HttpException((int)HttpStatusCode.NotFound, "Documento digital não encontrado.");
             }
             string caminho = Server.MapPath("~/App_Data/Documentos");
-            string diretorio = string.Empty;
+            string caminhoCompleto = string.Empty;
 
             var info = new ManterArquivoClass();
-            string contentType = info.RetornaInformacoesDoArquivo(caminho, documentoDigital.Arquivo, out diretorio);
+            string contentType = info.RetornaInformacoesDoArquivo(caminho, documentoDigital.Arquivo, out caminhoCompleto);
             
-            if (contentType != string.Empty && EstaDentroDaPasta(diretorio, caminho))
+            if (contentType != string.Empty && EstaDentroDaPasta(caminhoCompleto, caminho))
             {
-                return File(diretorio, contentType, documentoDigital.Arquivo);
+                return File(caminhoCompleto, contentType, documentoDigital.Arquivo);
             }
             else
             {

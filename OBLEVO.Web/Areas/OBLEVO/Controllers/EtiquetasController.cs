@@ -7,8 +7,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
     using global::OBLEVO.Data.Business;
 
     /// <summary>
-    /// Every action here needs an authenticated user, with any role; the warehouse-link controller
-    /// below also requires a role.
+    /// Every action here needs an authenticated user, with any role.
     /// </summary>
     [Authorize]
     public class EtiquetasController : BaseController
@@ -202,11 +201,10 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers {
             string fileName = "TemplatePersonalizadaCorpo.html";
             string corpo = System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", fileName)));
 
-            // Despite its name, this variable holds the template's contents, not a file name.
-            string fileNamePaginaPrincipal = System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", fileNamePrincipal)));
+            string conteudoPaginaPrincipal = System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", fileNamePrincipal)));
 
             // Without a client the client tags are left empty.
-            var gerador = new ObtemTemplateCodigoDeBarrasPersonalizado(corpo, fileNamePaginaPrincipal, modelo.Value, quantidade.Value, idCliente, tamanhoImprimir, Response);
+            var gerador = new ObtemTemplateCodigoDeBarrasPersonalizado(corpo, conteudoPaginaPrincipal, modelo.Value, quantidade.Value, idCliente, tamanhoImprimir, Response);
 
             gerador.Executar();
 

@@ -18,8 +18,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         // GET: OBLEVO/Galpoes
         public ActionResult Index()
         {
-            var galpao = galpaoBusiness.ObtemTodosComInclude();
-            return View(galpao);
+            var galpoes = galpaoBusiness.ObtemTodosComInclude();
+            return View(galpoes);
         }
 
         // GET: OBLEVO/Galpoes/Details/5

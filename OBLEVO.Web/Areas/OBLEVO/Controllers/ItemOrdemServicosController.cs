@@ -144,7 +144,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         [HttpPost, ActionName("Delete")]
         public ActionResult DeleteConfirmed(int id)
         {
-            var itemOrdemServico = itemOrdemServicoBusiness.ObterUmComIncludes((id));
+            var itemOrdemServico = itemOrdemServicoBusiness.ObterUmComIncludes(id);
             if (itemOrdemServico == null)
             {
                 return HttpNotFound();

@@ -16,8 +16,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         // GET: OBLEVO/Mantenedoras
         public ActionResult Index()
         {
-            var mantenedora = mantenedoraBusiness.ObtemTodosComInclude();
-            return View(mantenedora);
+            var mantenedoras = mantenedoraBusiness.ObtemTodosComInclude();
+            return View(mantenedoras);
         }
 
         // GET: OBLEVO/Mantenedoras/Details/5

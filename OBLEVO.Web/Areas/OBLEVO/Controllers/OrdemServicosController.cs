@@ -72,9 +72,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         {
             ViewBag.IdCliente = new SelectList(ordemServicoBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente");
             ViewBag.SolicitanteUserId = new SelectList(ordemServicoBusiness.ObtemTodosUsuarios(), "Id", "UserName");
-            var osList = ordemServicoBusiness.ObterTodosEspecificosComIncludes(true, User.Identity.GetUserId()).FirstOrDefault();
-            if (osList != null) { osList.NomeOrdemServico = string.Empty; }
-            return View(osList);
+            var ordemServico = ordemServicoBusiness.ObterTodosEspecificosComIncludes(true, User.Identity.GetUserId()).FirstOrDefault();
+            if (ordemServico != null) { ordemServico.NomeOrdemServico = string.Empty; }
+            return View(ordemServico);
         }
         #endregion
 
@@ -82,8 +82,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
         #region Cliente Interno
         public ActionResult IndexCliente()
         {
-            var osList = ordemServicoBusiness.ObterTodosEspecificosComIncludes(true, User.Identity.GetUserId()).FirstOrDefault();
-            return View(osList);
+            var ordemServico = ordemServicoBusiness.ObterTodosEspecificosComIncludes(true, User.Identity.GetUserId()).FirstOrDefault();
+            return View(ordemServico);
         }
         #endregion
 
@@ -454,9 +454,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", nomeTemplateLinhaOS)));
 
 
-            OrdemServicoRelatorio os = new OrdemServicoRelatorio(ordemServico, templateOs, templateLinhaOS, Response);
-            os.Executar();
-            ViewBag.Conteudo = os.retorno;
+            OrdemServicoRelatorio relatorio = new OrdemServicoRelatorio(ordemServico, templateOs, templateLinhaOS, Response);
+            relatorio.Executar();
+            ViewBag.Conteudo = relatorio.retorno;
             return View("Relatorio");
         }
 
@@ -474,9 +474,9 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 System.IO.File.ReadAllText(Server.MapPath(string.Format("~/Content/templates/{0}", nomeTemplateLinhaOS)));
 
 
-            OrdemServicoRelatorioInterno os = new OrdemServicoRelatorioInterno(ordemServico, templateOs, templateLinhaOS, Response);
-            os.Executar();
-            ViewBag.Conteudo = os.retorno;
+            OrdemServicoRelatorioInterno relatorio = new OrdemServicoRelatorioInterno(ordemServico, templateOs, templateLinhaOS, Response);
+            relatorio.Executar();
+            ViewBag.Conteudo = relatorio.retorno;
             return View("RelatorioInterno");
         }
 

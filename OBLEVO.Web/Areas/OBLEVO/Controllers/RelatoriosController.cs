@@ -156,12 +156,12 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
             int cli = idCliente == null ? 0 : (int)idCliente;
             int stor = idSetor == null ? 0 : (int)idSetor;
 
-            var d = new ViewsBusiness().ObterDadosRelatorioInventario(mnt, cli, stor);
-            JsonResult rs = Json(d);
+            var dados = new ViewsBusiness().ObterDadosRelatorioInventario(mnt, cli, stor);
+            JsonResult resultado = Json(dados);
             // The length limit is raised so a large JSON payload does not go over the serializer's
             // default maximum.
-            rs.MaxJsonLength = Int32.MaxValue;
-            return rs;
+            resultado.MaxJsonLength = Int32.MaxValue;
+            return resultado;
         }
 
         public ActionResult RecuperarListaDocumentosInventarioExcel(int? idMantenedora, int? idCliente, int? idSetor, int? idClienteTipoDocumento)
@@ -175,7 +175,7 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
            // The Response object is passed in so the business layer can write the Excel output
            // directly to it.
-           var listagem = viewBusiness.ObterDadosRelatorioInventarioExcel(mnt, cli, stor, ctd, Response);
+           viewBusiness.ObterDadosRelatorioInventarioExcel(mnt, cli, stor, ctd, Response);
 
             // The inventory view is returned after the workbook has been written to the response.
             return InventarioCliente();

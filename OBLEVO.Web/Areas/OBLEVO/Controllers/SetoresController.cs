@@ -38,8 +38,8 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
                 // A key that is missing from the form gives null, which is not string.Empty, so
                 // Convert.ToInt32(null) yields 0 and the query runs with 0 rather than null. Only
                 // an explicitly empty field gives null.
-                int? idMantenedora = TempData["IdMantenedora"] != string.Empty ? (int?)Convert.ToInt32(TempData["IdMantenedora"]) as int? : null;
-                int? idCliente = TempData["IdCliente"] != string.Empty ? (int?)Convert.ToInt32(TempData["IdCliente"]) as int? : null;
+                int? idMantenedora = TempData["IdMantenedora"] != string.Empty ? (int?)Convert.ToInt32(TempData["IdMantenedora"]) : null;
+                int? idCliente = TempData["IdCliente"] != string.Empty ? (int?)Convert.ToInt32(TempData["IdCliente"]) : null;
 
                 modelSetor = setorBusiness.ObtemTodosComIncludeDaMantenedoraCliente(idMantenedora, idCliente);
             }

@@ -183,18 +183,18 @@ namespace OBLEVO.Web.Areas.OBLEVO.Controllers
 
                 //Id é gerado aqui
                 usuario.Id = Guid.NewGuid().ToString();
-                var adminresult = UserManager.Create(usuario, usuario.Senha);
+                var resultado = UserManager.Create(usuario, usuario.Senha);
 
                 //Add User to the selected Roles 
-                if (adminresult.Succeeded)
+                if (resultado.Succeeded)
                 {
                     if (selectedRoles != null)
                     {
-                        adminresult = AddUserToRoles(usuario.Id, selectedRoles);
+                        resultado = AddUserToRoles(usuario.Id, selectedRoles);
 
-                        if (!adminresult.Succeeded)
+                        if (!resultado.Succeeded)
                         {
-                            ModelState.AddModelError("", adminresult.Errors.First());
+                            ModelState.AddModelError("", resultado.Errors.First());
                             ViewBag.RoleId = new SelectList(RoleManager.Roles.ToList(), "Name", "Name");
                             ViewBag.IdCliente = new SelectList(setorBusiness.ObtemTodosClientes(), "IdCliente", "NomeCliente", usuario.IdCliente);
 
